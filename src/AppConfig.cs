@@ -149,6 +149,7 @@ namespace Galdemex.Windows
 
     public class AppConfig
     {
+        public const int DefaultFunctionId = 23161;
         private List<ConnectionProfile> _Connections = new();
         private ScannerConfig _Scanner = new ScannerConfig();
         private string? _LastUsedProfile;

@@ -115,7 +115,7 @@ namespace Galdemex.Windows.DynamicUI
             AutoGetPicture = (bool?)e.Attribute(OneTag.AttAutoGetPicture) ?? false,
             PictureSource = Enum.TryParse<PictureSourceType>((string)e.Attribute(OneTag.AttPictureSource), true, out var source)
                 ? source
-                : PictureSourceType.Both
+                : PictureSourceType.All
         };
 
         private Panel ParsePanel(XElement e)
@@ -173,7 +173,7 @@ namespace Galdemex.Windows.DynamicUI
                 ? pos
                 : labelsLeft
                     ? PositionType.Left
-                    : PositionType.Top;
+                    : PositionType.Up;
 
             string ratioString = (string)(e.Attribute(OneTag.RatioAttribute) ?? e.Attribute(OneTag.ProportionalAttribute));
             // A ratio of zero or below, or one that does not parse as an integer, counts as
@@ -530,7 +530,7 @@ namespace Galdemex.Windows.DynamicUI
                 LabelColor = (string)e.Attribute(OneTag.ColorAttribute),
                 LabelPosition = Enum.TryParse<PositionType>((string)e.Attribute(OneTag.PositionAttribute), true, out var pos)
                     ? pos
-                    : PositionType.Top,
+                    : PositionType.Up,
                 Proportional = (int?)e.Attribute(OneTag.ProportionalAttribute) ?? 0,
                 Note = (string)e.Attribute(Lang.Note),
                 NoteColor = (string)e.Attribute(Lang.NoteColor),

@@ -8,7 +8,7 @@ namespace Galdemex.Windows.DynamicUI
     /// Paneli etiket-kontrol satırını ağırlıklarla böler.
     /// Toplam ağırlık 0 veya altındaysa 100 kabul edilir.
     /// </summary>
-    public class ProportionalRowPanel : Panel
+    public class ProportionalRowPanel : System.Windows.Controls.Panel
     {
         /// <summary>Sol (etiket) taraf ağırlığı.</summary>
         public double WeightLeft { get; set; } = 40;

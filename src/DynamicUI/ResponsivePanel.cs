@@ -8,7 +8,7 @@ namespace Galdemex.Windows.DynamicUI
     /// <summary>
     /// Genişliğe göre yatay (yan yana) veya dikey (alt alta) düzeni otomatik uygular.
     /// </summary>
-    public class ResponsivePanel : Panel
+    public class ResponsivePanel : System.Windows.Controls.Panel
     {
         public const double DefaultBreakpoint = 550.0;
 
@@ -122,7 +122,7 @@ namespace Galdemex.Windows.DynamicUI
                 double windowWidth = window.ActualWidth > 0 ? window.ActualWidth : window.Width;
                 if (windowWidth > 0 && !double.IsNaN(windowWidth))
                 {
-                    double scale = (window as Galdemex.Windows.DynamicUI.IThemeContext)?.UiScale ?? Galdemex.Windows.DynamicUI.ScaleManager.CurrentScale;
+                    double scale = (window as Galdemex.Windows.DynamicUI.IThemeContext)?.UiScale ?? Galdemex.Windows.ScaleManager.CurrentScale;
                     // The window width is divided by the UI scale. Example: a 1100-wide window at
                     // scale 1.25 gives 880. Scales within 0.001 of 1 are treated as 1.
                     return scale > 0 && Math.Abs(scale - 1.0) > 0.001
