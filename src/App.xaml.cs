@@ -19,6 +19,13 @@ namespace Galdemex.Windows
         {
             base.OnStartup(e);
 
+            // Style of the browse filter's reset button, looked up by CreateBrowse under this key.
+            var resetButtonStyle = new Style(typeof(System.Windows.Controls.Button));
+            resetButtonStyle.Setters.Add(new Setter(System.Windows.Controls.ContentControl.ContentProperty, "✕"));
+            resetButtonStyle.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, System.Windows.Media.Brushes.Transparent));
+            resetButtonStyle.Setters.Add(new Setter(System.Windows.Controls.Control.BorderThicknessProperty, new Thickness(0)));
+            Resources[a.dq.bnz()] = resetButtonStyle;
+
             // 1. 프로세스 DPI 호환성 설정 (레지스트리)
             ConfigureDpiCompatibility();
 

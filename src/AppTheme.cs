@@ -20,6 +20,10 @@ public static class AppTheme
     public const string TestRed    = "#F44336";
     public const string TestPink   = "#E91E63";
     public const string TestOrange = "#FF9800";
+    public const string SeedBlueString = DefaultBlue;
+    public const string SeedRoseString = TestPink;
+    public const string DefaultSeedHex = DefaultBlue;
+    public const string TestSeedHex = TestPink;
         
     public static bool IsTestDatabase(string? dbName)
     {
@@ -209,6 +213,7 @@ public static class AppTheme
         res["WindowBackground"] = Brush(ColorsGen.WindowBackground(isDark, seed));
         res["WindowForeground"] = Brush(ColorsGen.TextPrimary(isDark));
         res["SurfaceBackground"] = Brush(ColorsGen.SurfaceBackground(isDark, seed));
+        res["AppSurfaceBrush"] = Brush(ColorsGen.SurfaceBackground(isDark, seed));
         res["SurfaceBorder"] = Brush(ColorsGen.SurfaceBorder(isDark, seed));
         res["DropdownBackground"] = Brush(ColorsGen.DropdownBackground(isDark, seed));
         res["ToolbarBackground"] = Brush(ColorsGen.ToolbarBackground(isDark, seed));

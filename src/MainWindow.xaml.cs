@@ -122,8 +122,8 @@ public partial class MainWindow : Window, IThemeContext
       ThemeManager.RegisterWindow(this);
 
       // 2. Register layout elements with ScaleManager for responsive scaling
-      ScaleManager.RegisterScalableContent(RootGrid, this, enableAnimation: true);
-      ScaleManager.RegisterScalableContent(FormStackPanel, this, enableAnimation: true);
+      ScaleManager.RegisterScalableContent(RootGrid, this);
+      ScaleManager.RegisterScalableContent(FormStackPanel, this);
 
       // 3. Set dynamic version label
       var version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
@@ -1091,9 +1091,9 @@ public partial class MainWindow : Window, IThemeContext
          var jumpForm = new DynamicFormWindow(
              connector: connector,
              profile: profile,
-             databaseProfile: database!,
+             database: database!,
              username: username,
-             initialData: response
+             initialResponse: response
          );
          jumpForm.Show();
          // The login window is minimized, not closed. Closing it would end every session through

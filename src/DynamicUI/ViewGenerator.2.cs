@@ -13,6 +13,8 @@ public partial class ViewGenerator
 {
 	private sealed partial class StaticHandlers
 	{
+		internal static readonly StaticHandlers ans = new();
+
 		internal void ForwardScrollViewerMouseWheel(object sender, MouseWheelEventArgs args)
 		{
 			ScrollViewer viewer = (ScrollViewer)sender;
@@ -733,7 +735,7 @@ public partial class ViewGenerator
 			if (!Suppress && (Input.TextEditor.IsKeyboardFocused || Input.TextEditor.IsKeyboardFocusWithin) && Input.Model.Valid)
 			{
 				Input.Model.Valid = false;
-				AppTheme.SetIsInvalid(Input.TextEditor, isInvalid: true);
+				AppTheme.SetIsInvalid(Input.TextEditor, value: true);
 			}
 		}
 	}
@@ -767,7 +769,7 @@ public partial class ViewGenerator
 			if (!Suppress && (Box.IsKeyboardFocused || Box.IsKeyboardFocusWithin) && Input.Model.Valid)
 			{
 				Input.Model.Valid = false;
-				AppTheme.SetIsInvalid(Box, isInvalid: true);
+				AppTheme.SetIsInvalid(Box, value: true);
 			}
 		}
 	}
@@ -863,66 +865,66 @@ public partial class ViewGenerator
 
 	private sealed partial class BrowseState
 	{
-		public List<System.Windows.Controls.Button> PageButtons;
+		public List<System.Windows.Controls.Button> arp;
 
-		public System.Windows.Controls.Button PreviousPageButton;
+		public System.Windows.Controls.Button arq;
 
-		public System.Windows.Controls.Button NextPageButton;
+		public System.Windows.Controls.Button arr;
 
-		public BrowseContainer Container;
+		public BrowseContainer ars;
 
-		public List<(int Idx, BrowseColumn Col)> SearchColumns;
+		public List<(int Idx, BrowseColumn Col)> art;
 
-		public System.Windows.Controls.ComboBox ColumnSelector;
+		public System.Windows.Controls.ComboBox aru;
 
-		public DataGrid Grid;
+		public DataGrid arv;
 
-		public Action<int> ShowPage;
+		public Action<int> arw;
 
-		public Browse Model;
+		public Browse arx;
 
-		public System.Windows.Controls.ComboBox PageSizeSelector;
+		public System.Windows.Controls.ComboBox ary;
 
-		public System.Windows.Controls.TextBox SearchText;
+		public System.Windows.Controls.TextBox arz;
 
-		public ViewGenerator Generator;
+		public ViewGenerator asa;
 
-		public DataGrid ResultGrid;
+		public DataGrid asb;
 
-		public HashSet<int> SelectedRows;
+		public HashSet<int> asc;
 
-		public int CurrentPage;
+		public int asd;
 
-		public int PageSize;
+		public int ase;
 
-		public bool IsUpdating;
+		public bool asf;
 
-		public Color AccentColor;
+		public Color asg;
 
-		public Brush RowBackground;
+		public Brush ash;
 
-		public Brush AlternateRowBackground;
+		public Brush asi;
 
-		public Brush SelectedRowBackground;
+		public Brush asj;
 
-		public Brush HoverRowBackground;
+		public Brush ask;
 
-		public Brush RowForeground;
+		public Brush asl;
 
-		public Brush SelectedRowForeground;
+		public Brush asm;
 
-		public Brush GridLineBrush;
+		public Brush asn;
 
-		public System.Windows.Controls.Button SearchButton;
+		public System.Windows.Controls.Button aso;
 
-		public Action<string> ApplySearch;
+		public Action<string> asp;
 
-		public List<System.Windows.Controls.Button> ActionButtons;
+		public List<System.Windows.Controls.Button> asq;
 
-		public double RowHeight;
+		public double asr;
 
-		public double HeaderHeight;
+		public double ass;
 
-		public Action Reload;
+		public Action ast;
 	}
 }

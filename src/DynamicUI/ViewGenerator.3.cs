@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Lcs.ServiceGateAdapter;
 using Microsoft.Win32;
 using System.Windows;
 using System.Windows.Controls;
@@ -17,11 +16,11 @@ namespace Galdemex.Windows.DynamicUI
 {
     public partial class ViewGenerator
     {
-        private sealed partial class dd
+        private sealed partial class BrowseState
         {
-            internal Button GetFirstEnabledButton()
+            internal System.Windows.Controls.Button GetFirstEnabledButton()
             {
-                Button button = arp.FirstOrDefault(cj.ans.aog);
+                System.Windows.Controls.Button button = arp.FirstOrDefault(StaticHandlers.ans.IsButtonEnabled);
                 if (button == null)
                 {
                     button = arq != null && arq.IsEnabled ? arq : null;
@@ -221,7 +220,7 @@ namespace Galdemex.Windows.DynamicUI
                     // Keys are sent in ascending row order, not in the order the rows were
                     // clicked; indexes outside arx.Rows and rows without values are skipped, so
                     // the key list can be shorter than the index list.
-                    foreach (int index in asc.OrderBy(cj.ans.aog))
+                    foreach (int index in asc.OrderBy(StaticHandlers.ans.SelectIndex))
                     {
                         if (index >= 0 && index < arx.Rows.Count)
                         {
@@ -260,7 +259,7 @@ namespace Galdemex.Windows.DynamicUI
                 {
                     // Sorted for the same reason as the keys, so the Nth index lines up with the
                     // Nth key when no row was skipped.
-                    IEnumerable<string> indexes = asc.OrderBy(cj.ans.aoh).Select(cj.ans.aoi);
+                    IEnumerable<string> indexes = asc.OrderBy(StaticHandlers.ans.SelectValue).Select(StaticHandlers.ans.IndexToString);
                     return string.Join(a.dq.bye(), indexes);
                 }
                 if (asc.Count > 0)
@@ -519,7 +518,7 @@ namespace Galdemex.Windows.DynamicUI
                         FocusRow(0);
                         return;
                     }
-                    Button button = GetFirstEnabledButton();
+                    System.Windows.Controls.Button button = GetFirstEnabledButton();
                     if (button != null)
                     {
                         button.Focus();
@@ -552,7 +551,7 @@ namespace Galdemex.Windows.DynamicUI
                     if (arz.SelectionLength == arz.Text.Length || arz.CaretIndex >= arz.Text.Length || string.IsNullOrEmpty(arz.Text))
                     {
                         e.Handled = true;
-                        Button button = GetFirstEnabledButton();
+                        System.Windows.Controls.Button button = GetFirstEnabledButton();
                         if (button != null)
                         {
                             button.Focus();
@@ -745,7 +744,7 @@ namespace Galdemex.Windows.DynamicUI
                             scrollViewer.LineDown();
                             return;
                         }
-                        Button button = GetFirstEnabledButton();
+                        System.Windows.Controls.Button button = GetFirstEnabledButton();
                         if (button != null)
                         {
                             button.Focus();
@@ -756,7 +755,7 @@ namespace Galdemex.Windows.DynamicUI
                     }
                     if (asb.Items.Count == 0)
                     {
-                        Button button = GetFirstEnabledButton();
+                        System.Windows.Controls.Button button = GetFirstEnabledButton();
                         if (button != null)
                         {
                             button.Focus();
@@ -771,7 +770,7 @@ namespace Galdemex.Windows.DynamicUI
                         FocusRow(index + 1);
                         return;
                     }
-                    Button nextButton = GetFirstEnabledButton();
+                    System.Windows.Controls.Button nextButton = GetFirstEnabledButton();
                     if (nextButton != null)
                     {
                         nextButton.Focus();
@@ -836,9 +835,9 @@ namespace Galdemex.Windows.DynamicUI
             public ComboBox operatorCombo;
             public List<(string, string)> operators;
             public ComboBoxNavigationController navigation;
-            public Button filterButton;
+            public System.Windows.Controls.Button filterButton;
             public TextBox filterBox;
-            public dd browse;
+            public BrowseState browse;
 
             internal void OnColumnSelectionChanged()
             {
@@ -870,7 +869,7 @@ namespace Galdemex.Windows.DynamicUI
                         browse.arw?.Invoke(0);
                         return;
                     }
-                    Button button = browse.GetFirstEnabledButton();
+                    System.Windows.Controls.Button button = browse.GetFirstEnabledButton();
                     if (button != null)
                     {
                         button.Focus();
@@ -914,7 +913,7 @@ namespace Galdemex.Windows.DynamicUI
                         browse.arw?.Invoke(0);
                         return;
                     }
-                    Button button = browse.GetFirstEnabledButton();
+                    System.Windows.Controls.Button button = browse.GetFirstEnabledButton();
                     if (button != null)
                     {
                         button.Focus();
@@ -932,10 +931,10 @@ namespace Galdemex.Windows.DynamicUI
             internal void PopulateOperators(bool isText)
             {
                 operatorCombo.Items.Clear();
-                // Non-text columns get only the operators kept by the aog filter.
-                foreach ((string, string) entry in isText ? operators : operators.Where(cj.ans.aog).ToList())
+                // Non-text columns get only the operators kept by IsNotReservedKey.
+                foreach ((string, string) entry in isText ? operators : operators.Where(StaticHandlers.ans.IsNotReservedKey).ToList())
                 {
-                    ComboBoxItem item = navigation.anh(entry.Item2, entry.Item1);
+                    ComboBoxItem item = navigation.CreateComboBoxItem(entry.Item2, entry.Item1);
                     operatorCombo.Items.Add(item);
                 }
                 // A filter operator saved on arx takes priority over the default for the column
@@ -955,7 +954,7 @@ namespace Galdemex.Windows.DynamicUI
                     }
                 }
                 operatorCombo.SelectedIndex = selectedIndex >= 0 ? selectedIndex : 0;
-                navigation.anh();
+                navigation.UpdateSelectedItemDisplay();
             }
         }
     }

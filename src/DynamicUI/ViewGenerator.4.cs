@@ -16,12 +16,12 @@ namespace Galdemex.Windows.DynamicUI
         {
             internal void SendSearch(string text)
             {
-                // An index outside atj.art, including -1 when nothing is selected, falls back to
+                // An index outside browse.art, including -1 when nothing is selected, falls back to
                 // search type 1 rather than throwing.
-                int searchType = atj.art.Count > atc.SelectedIndex && atc.SelectedIndex >= 0 ? atj.art[atc.SelectedIndex].Item1 : 1;
+                int searchType = browse.art.Count > columnCombo.SelectedIndex && columnCombo.SelectedIndex >= 0 ? browse.art[columnCombo.SelectedIndex].Item1 : 1;
                 // A missing selection, or an item whose Tag is not a string, uses the default mode
                 // from a.dq.bon().
-                string searchMode = (ate.SelectedItem as ComboBoxItem)?.Tag as string ?? a.dq.bon();
+                string searchMode = (operatorCombo.SelectedItem as ComboBoxItem)?.Tag as string ?? a.dq.bon();
                 var parameters = new Dictionary<string, string>
                 {
                     { a.dq.byj(), searchType.ToString() },
@@ -30,35 +30,35 @@ namespace Galdemex.Windows.DynamicUI
                 };
                 // When amm is null the search is dropped silently; no handler means nothing is
                 // sent.
-                atj.asa.amm?.OnBrowseAction(atj.arx, a.dq.bym(), parameters);
+                browse.asa.amm?.OnBrowseAction(browse.arx, a.dq.bym(), parameters);
             }
 
             internal void OnSearchTextChanged(object sender, TextChangedEventArgs e)
             {
-                ath.Visibility = string.IsNullOrEmpty(ati.Text) ? Visibility.Collapsed : Visibility.Visible;
+                filterButton.Visibility = string.IsNullOrEmpty(filterBox.Text) ? Visibility.Collapsed : Visibility.Visible;
             }
 
             internal void OnClearClick(object sender, RoutedEventArgs e)
             {
                 // Setting Text fires OnSearchTextChanged, which hides the clear button when the
                 // new text is empty.
-                ati.Text = a.dq.bac();
+                filterBox.Text = a.dq.bac();
                 SendSearch(a.dq.bac());
                 // Focus returns to the box so typing can resume after the button click took it.
-                ati.Focus();
+                filterBox.Focus();
             }
         }
 
         private sealed class ActionButtonContext
         {
             public (string, string, bool, bool) action;
-            public Button actionButton;
-            public dd owner;
+            public System.Windows.Controls.Button actionButton;
+            public BrowseState owner;
 
             internal void OnActionButtonClick(object sender, RoutedEventArgs e)
             {
-                string value = owner.asy();
-                string text = owner.asx();
+                string value = owner.GetSelectedIndexes();
+                string text = owner.GetSelectedKeys();
                 // An empty display text falls back to the value, so the handler always receives a
                 // non-empty text when the value is non-empty.
                 if (string.IsNullOrEmpty(text))
@@ -77,13 +77,13 @@ namespace Galdemex.Windows.DynamicUI
             internal void OnActionButtonKeyDown(object sender, KeyEventArgs e)
             {
                 // Up tries, in order: the last selectable item, then arz with its text selected,
-                // then asv; each step returns so only one target gets focus.
+                // then MoveFocusBeforeContainer; each step returns so only one target gets focus.
                 if (e.Key == Key.Up)
                 {
                     e.Handled = true;
                     if (owner.arx.EnableSelecting && owner.asb.Items.Count > 0)
                     {
-                        owner.asu(owner.asb.Items.Count - 1);
+                        owner.FocusRow(owner.asb.Items.Count - 1);
                         return;
                     }
 
@@ -94,15 +94,16 @@ namespace Galdemex.Windows.DynamicUI
                         return;
                     }
 
-                    owner.asv(actionButton);
+                    owner.MoveFocusBeforeContainer(actionButton);
                     return;
                 }
 
-                // Down is always marked handled, so the default focus move never runs after asu.
+                // Down is always marked handled, so the default focus move never runs after
+                // MoveFocusAfterContainer.
                 if (e.Key == Key.Down)
                 {
                     e.Handled = true;
-                    owner.asu(actionButton);
+                    owner.MoveFocusAfterContainer(actionButton);
                     return;
                 }
 
@@ -141,29 +142,29 @@ namespace Galdemex.Windows.DynamicUI
 
         private sealed partial class dg
         {
-            public IThemeContext themeContext;
-            public WebBrowser browser;
-            public HtmlControl htmlControl;
-            public Border parentBorder;
-            public Window parentWindow;
-            public ScrollChangedEventHandler parentScrollHandler;
-            public HashSet<ScrollViewer> hookedScrollers;
-            public DispatcherTimer pollTimer;
-            public DispatcherTimer scrollDebounceTimer;
-            public Color currentBgColor;
-            public string currentHtml;
-            public bool isInitialized;
-            public Action<double> applyZoom;
-            public SizeChangedEventHandler sizeChangedHandler;
-            public EventHandler eventHandler;
-            public SizeChangedEventHandler secondSizeChangedHandler;
-            public EventHandler secondEventHandler;
+            public IThemeContext atq;
+            public WebBrowser atr;
+            public HtmlControl ats;
+            public Border att;
+            public Window atu;
+            public ScrollChangedEventHandler atv;
+            public HashSet<ScrollViewer> atw;
+            public DispatcherTimer atx;
+            public DispatcherTimer aty;
+            public Color atz;
+            public string aua;
+            public bool aub;
+            public Action<double> auc;
+            public SizeChangedEventHandler aud;
+            public EventHandler aue;
+            public SizeChangedEventHandler auf;
+            public EventHandler aug;
 
             internal double GetUiScale()
             {
                 // The theme's scale wins; the global scale is used only when there is no theme
                 // context.
-                return themeContext?.UiScale ?? ScaleManager.CurrentScale;
+                return atq?.UiScale ?? ScaleManager.CurrentScale;
             }
 
             internal nint GetInternalBrowserHwnd()
@@ -172,7 +173,7 @@ namespace Galdemex.Windows.DynamicUI
                 // as a zero handle.
                 try
                 {
-                    return browser.Handle;
+                    return atr.Handle;
                 }
                 catch
                 {
@@ -182,7 +183,7 @@ namespace Galdemex.Windows.DynamicUI
 
             internal void OnHtmlNavigated(object sender, NavigationEventArgs e)
             {
-                ams(browser);
+                ams(atr);
             }
 
             internal void TrySetWebBrowserZoom(double zoomLevel)
@@ -194,7 +195,7 @@ namespace Galdemex.Windows.DynamicUI
                     FieldInfo webBrowserField = typeof(WebBrowser).GetField("_axIWebBrowser2", BindingFlags.NonPublic | BindingFlags.Instance);
                     if (webBrowserField != null)
                     {
-                        dynamic webBrowser = webBrowserField.GetValue(browser);
+                        dynamic webBrowser = webBrowserField.GetValue(atr);
                         if (webBrowser != null)
                         {
                             // OLECMDID_OPTICAL_ZOOM = 63

@@ -17,7 +17,7 @@ public partial class ViewGenerator
         {
             try
             {
-                IntPtr windowHandle = aui();
+                IntPtr windowHandle = GetInternalBrowserHwnd();
                 // The clip is skipped while there is no window handle or the host has no size,
                 // because any bounds measured then would be meaningless.
                 if (windowHandle == IntPtr.Zero || !att.IsLoaded || att.ActualWidth <= 0.0 || att.ActualHeight <= 0.0)
@@ -54,11 +54,11 @@ public partial class ViewGenerator
                 // only by its status bar, if one is found.
                 if (formWindow != null && formWindow.IsLoaded)
                 {
-                    if (formWindow.ry != null && formWindow.ry.IsLoaded && formWindow.ry.ActualHeight > 0.0)
+                    if (formWindow.HeaderGrid != null && formWindow.HeaderGrid.IsLoaded && formWindow.HeaderGrid.ActualHeight > 0.0)
                     {
                         try
                         {
-                            Point headerBottom = formWindow.ry.PointToScreen(new Point(formWindow.ry.ActualWidth, formWindow.ry.ActualHeight));
+                            Point headerBottom = formWindow.HeaderGrid.PointToScreen(new Point(formWindow.HeaderGrid.ActualWidth, formWindow.HeaderGrid.ActualHeight));
                             // Only the header's bottom edge matters here. Ceiling keeps the clip
                             // below the header, so no partial pixel of the page draws over it.
                             top = Math.Max(top, (int)Math.Ceiling(headerBottom.Y));
@@ -67,11 +67,11 @@ public partial class ViewGenerator
                         {
                         }
                     }
-                    if (formWindow.si != null && formWindow.si.IsLoaded && formWindow.si.ActualHeight > 0.0)
+                    if (formWindow.StatusBar != null && formWindow.StatusBar.IsLoaded && formWindow.StatusBar.ActualHeight > 0.0)
                     {
                         try
                         {
-                            Point footerTop = formWindow.si.PointToScreen(new Point(0.0, 0.0));
+                            Point footerTop = formWindow.StatusBar.PointToScreen(new Point(0.0, 0.0));
                             // Floor keeps the clip above the footer's top edge.
                             bottom = Math.Min(bottom, (int)Math.Floor(footerTop.Y));
                         }
@@ -194,17 +194,17 @@ public partial class ViewGenerator
 
         internal void aul()
         {
-            dh state = new dh();
-            state.aun = this;
+            SettleTimerState state = new SettleTimerState();
+            state.page = this;
             // Any earlier timer is stopped before it is replaced, so only one poll runs at a time.
             // Its counter restarts at 0.
             atx?.Stop();
-            state.aum = 0;
+            state.tickCount = 0;
             atx = new DispatcherTimer
             {
                 Interval = TimeSpan.FromMilliseconds(40.0)
             };
-            atx.Tick += state.auo;
+            atx.Tick += state.OnTick;
             atx.Start();
         }
 
@@ -225,8 +225,8 @@ public partial class ViewGenerator
         {
             // After each navigation the clip is recomputed, because the new page may have reset
             // it.
-            ams(aui(), atz);
-            auh(auh());
+            ams(GetInternalBrowserHwnd(), atz);
+            TrySetWebBrowserZoom(GetUiScale());
             auk();
         }
     }

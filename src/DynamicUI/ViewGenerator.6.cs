@@ -10,7 +10,7 @@ public partial class ViewGenerator {
     private sealed partial class dg {
         internal void OnBrowserNavigated(object sender, NavigationEventArgs e) {
             aty.Stop();
-            ams(aui(), atz);
+            ams(GetInternalBrowserHwnd(), atz);
             try {
                 object document = atr.Document;
                 // An empty document can come back as DBNull rather than null, so both cases are
@@ -36,14 +36,14 @@ public partial class ViewGenerator {
             } catch { }
             // The current scale is passed back in so that sizing runs again against the newly
             // loaded content.
-            auh(auh());
+            TrySetWebBrowserZoom(GetUiScale());
             auj();
             auk();
             aul();
         }
         internal void OnScaleChanged(double scale) {
-            ams(aui(), atz);
-            auh(scale);
+            ams(GetInternalBrowserHwnd(), atz);
+            TrySetWebBrowserZoom(scale);
             auj();
             auk();
         }
@@ -56,8 +56,8 @@ public partial class ViewGenerator {
                 ScaleManager.ScaleChanged -= auc;
                 ScaleManager.ScaleChanged += auc;
             }
-            ams(aui(), atz);
-            auh(auh());
+            ams(GetInternalBrowserHwnd(), atz);
+            TrySetWebBrowserZoom(GetUiScale());
             auj();
             auk();
             if (atu == null) {
@@ -120,6 +120,27 @@ public partial class ViewGenerator {
             }
             auk();
         }
+        internal void auj() {
+            // A host docked Fill takes the height the layout gives it; any other host is made as
+            // tall as the page, which is zoomed by the UI scale.
+            if (ats.Dock == DockType.Fill) {
+                return;
+            }
+            try {
+                object document = atr.Document;
+                if (document == null || document is DBNull) {
+                    return;
+                }
+                object? body = GetMember(document, "body");
+                if (body == null || body is DBNull) {
+                    return;
+                }
+                double pageHeight = Convert.ToDouble(GetMember(body, "scrollHeight"));
+                if (pageHeight > 0d) {
+                    att.Height = Math.Ceiling(pageHeight * GetUiScale()) + att.BorderThickness.Top + att.BorderThickness.Bottom + att.Padding.Top + att.Padding.Bottom;
+                }
+            } catch { }
+        }
         private static object? GetMember(object target, string name) {
             return target.GetType().InvokeMember(name, BindingFlags.GetProperty, null, target, null);
         }
@@ -164,18 +185,18 @@ public partial class ViewGenerator {
             scrollViewer.MaxHeight = limited ? maxHeight : double.PositiveInfinity;
         }
     }
-    private sealed partial class dk {
-        public ViewGenerator generator;
-        public RichBox richBox;
-        public TextBox textBox;
-        public bool isReadOnly;
-        public TextBlock textBlock;
-        public Action update;
+    private sealed partial class RichBoxInputBinding {
+        public ViewGenerator auu;
+        public RichBox auv;
+        public TextBox auw;
+        public bool aux;
+        public TextBlock auy;
+        public Action auz;
         internal void OnSourceKeyDown(object sender, KeyEventArgs e) {
             // Enter commits the source text and is marked handled, so no line break is inserted
             // into the box.
             if (e.Key == Key.Enter) {
-                generator.amm?.OnRichBoxChanged(richBox, textBox.Text);
+                auu.amm?.OnRichBoxChanged(auv, auw.Text);
                 e.Handled = true;
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Galdemex.Windows.Ai;
 using System.Windows.Input;
 using System.Windows.Threading;
 
@@ -97,7 +96,7 @@ namespace Galdemex.Windows.DynamicUI
 
             internal void NotifyPinChanged(object sender, RoutedEventArgs e)
             {
-                auu.richBoxPinObserver?.OnRichBoxPinChanged(auv);
+                auu.amm?.OnRichBoxPinChanged(auv);
             }
         }
 

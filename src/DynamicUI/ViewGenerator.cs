@@ -6,6 +6,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using DynamicUIFunctions = Galdemex.Windows.DynamicUI.DynamicUIFunctions;
 using Galdemex.Windows.Services;
 
@@ -17,13 +19,14 @@ namespace Galdemex.Windows.DynamicUI
         /// <summary>
         /// Builds the record-list view for one Browse: optional heading, optional filter row, the
         /// record table and a button row. The returned container's MinWidth and MinHeight are
-        /// derived from which of these parts exist, and it is registered in fillContainers so the
-        /// layout pass can stretch it.
+        /// derived from which of these parts exist, and it is registered in amp so the layout pass
+        /// can stretch it.
         /// </summary>
         private UIElement CreateBrowse(Browse e) {
             var browseContainer = new BrowseContainer
             {
                 Tag = e.Id,
+                Model = e,
                 Focusable = false
             };
 
@@ -77,13 +80,13 @@ namespace Galdemex.Windows.DynamicUI
             Action<string> applyFilterText = null;
             Action<int> selectRow = null;
             DataGrid browseGrid = null;
-            Button okButton = null;
-            Button prevButton = null;
-            Button nextButton = null;
+            System.Windows.Controls.Button okButton = null;
+            System.Windows.Controls.Button prevButton = null;
+            System.Windows.Controls.Button nextButton = null;
             
             // Both lists are filled here but not read within this method.
-            var buttonsInMainGrid = new List<Button>();
-            var buttonsInNavigationGrid = new List<Button>();
+            var buttonsInMainGrid = new List<System.Windows.Controls.Button>();
+            var buttonsInNavigationGrid = new List<System.Windows.Controls.Button>();
             
             // With no visible columns there is nothing to filter on, so the filter row is skipped
             // even if RowFilter is set.
@@ -222,7 +225,7 @@ namespace Galdemex.Windows.DynamicUI
                 ConfigureFilterTextBox(filterInput);
 
                 // X button for reset (inside input field)
-                var resetFilterButton = new Button
+                var resetFilterButton = new System.Windows.Controls.Button
                 {
                     Style = Application.Current?.FindResource(a.dq.bnz()) as Style,
                     HorizontalAlignment = HorizontalAlignment.Right,
@@ -306,10 +309,10 @@ namespace Galdemex.Windows.DynamicUI
                     // then the saved index, if it is in range; otherwise index 2, or the last item
                     // when there are fewer than 3. For a logical column that is Min(2, 1) = 1.
                     int operatorIndex = -1;
-                    if (!string.IsNullOrEmpty(e.FilterOperator)) {
+                    if (e.FilterOperator != FilterOperators.Undefined) {
                         for (int i = 0; i < operatorSelector.Items.Count; i++) {
                             if (operatorSelector.Items[i] is ComboBoxItem opItem &&
-                                opItem.Tag?.ToString() == e.FilterOperator) {
+                                opItem.Tag?.ToString() == e.FilterOperator.ToString()) {
                                 operatorIndex = i;
                                 break;
                             }
@@ -353,16 +356,17 @@ namespace Galdemex.Windows.DynamicUI
             ScrollViewer.SetPanningMode(dataGrid, PanningMode.Both);
             browseGrid = dataGrid;
 
-            // isDark and isDarkTheme are separate flags. Some colour helpers take both, others
-            // only isDark.
+            // isDark is the owner's mode and isDarkTheme the application's. Some colour helpers
+            // also take the owner's seed colour, others only isDark.
             bool isDark = IsDarkMode();
             bool isDarkTheme = IsDarkTheme();
+            Color seedColor = (amm as IThemeContext)?.SeedColor ?? ThemeManager.CurrentSeedColor;
             
             // Header colours: configured brush, otherwise theme default
             var configuredHeaderBackground = this.GetConfiguredBrush(a.dq.bca());
             // A configured brush always wins over the theme colour. The same pattern is used for
             // every table colour below.
-            var headerBackground = configuredHeaderBackground ?? new SolidColorBrush(AppTheme.ColorsGen.TableHeaderBackground(isDark, isDarkTheme));
+            var headerBackground = configuredHeaderBackground ?? new SolidColorBrush(AppTheme.ColorsGen.TableHeaderBackground(isDark, seedColor));
             
             var configuredHeaderForeground = this.GetConfiguredBrush(a.dq.bcb());
             var headerForeground = configuredHeaderForeground ?? new SolidColorBrush(AppTheme.ColorsGen.TableHeaderForeground(isDark));
@@ -370,7 +374,7 @@ namespace Galdemex.Windows.DynamicUI
             var headerBorder = this.GetConfiguredBrush(a.dq.bcc());
             if (headerBorder == null)
             {
-                headerBorder = new SolidColorBrush(AppTheme.ColorsGen.TableGridLines(isDark, isDarkTheme));
+                headerBorder = new SolidColorBrush(AppTheme.ColorsGen.TableGridLines(isDark, seedColor));
             }
             
             // One brush is used for the grid lines, the outer border and the header borders, so
@@ -389,16 +393,16 @@ namespace Galdemex.Windows.DynamicUI
             {
                 BasedOn = Application.Current?.FindResource(typeof(DataGridColumnHeader)) as Style
             };
-            headerTextStyle.Setters.Add(new Setter(Control.BackgroundProperty, headerBackground));
-            headerTextStyle.Setters.Add(new Setter(Control.ForegroundProperty, headerForeground));
-            headerTextStyle.Setters.Add(new Setter(Control.BorderBrushProperty, gridLinesBrush));
+            headerTextStyle.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, headerBackground));
+            headerTextStyle.Setters.Add(new Setter(System.Windows.Controls.Control.ForegroundProperty, headerForeground));
+            headerTextStyle.Setters.Add(new Setter(System.Windows.Controls.Control.BorderBrushProperty, gridLinesBrush));
             // Right and bottom borders only: adjacent headers share a 1-pixel divider, and the
             // thicker bottom edge separates the header from the rows.
-            headerTextStyle.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(0, 0, 1, 2)));
-            headerTextStyle.Setters.Add(new Setter(Control.PaddingProperty, new Thickness(8, 4, 8, 4)));
-            headerTextStyle.Setters.Add(new Setter(Control.FontWeightProperty, FontWeights.Bold));
+            headerTextStyle.Setters.Add(new Setter(System.Windows.Controls.Control.BorderThicknessProperty, new Thickness(0, 0, 1, 2)));
+            headerTextStyle.Setters.Add(new Setter(System.Windows.Controls.Control.PaddingProperty, new Thickness(8, 4, 8, 4)));
+            headerTextStyle.Setters.Add(new Setter(System.Windows.Controls.Control.FontWeightProperty, FontWeights.Bold));
             headerTextStyle.Setters.Add(new Setter(FrameworkElement.HeightProperty, UiDimensions.BrowseHeaderHeight)); // Unified header height
-            headerTextStyle.Setters.Add(new Setter(Control.VerticalContentAlignmentProperty, VerticalAlignment.Center));
+            headerTextStyle.Setters.Add(new Setter(System.Windows.Controls.Control.VerticalContentAlignmentProperty, VerticalAlignment.Center));
             dataGrid.ColumnHeaderStyle = headerTextStyle;
             
             // Track which rows are colored during search
@@ -412,8 +416,8 @@ namespace Galdemex.Windows.DynamicUI
             var cellStyle = new Style(typeof(DataGridCell));
             // Cells stay transparent in every state, so the row background set in LoadingRow and
             // on focus change is what shows.
-            cellStyle.Setters.Add(new Setter(Control.BackgroundProperty, Brushes.Transparent));
-            cellStyle.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(0)));
+            cellStyle.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, Brushes.Transparent));
+            cellStyle.Setters.Add(new Setter(System.Windows.Controls.Control.BorderThicknessProperty, new Thickness(0)));
             // Removes the dashed focus rectangle on cells; the selected row is shown by its own
             // colour instead.
             cellStyle.Setters.Add(new Setter(FrameworkElement.FocusVisualStyleProperty, (Style)null));
@@ -425,8 +429,8 @@ namespace Galdemex.Windows.DynamicUI
             };
             // Overrides the default selection highlight, which would otherwise hide the row
             // colouring.
-            cellSelectedTrigger.Setters.Add(new Setter(Control.BackgroundProperty, Brushes.Transparent));
-            cellSelectedTrigger.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(0)));
+            cellSelectedTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, Brushes.Transparent));
+            cellSelectedTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.BorderThicknessProperty, new Thickness(0)));
             cellStyle.Triggers.Add(cellSelectedTrigger);
             
             var cellFocusedTrigger = new Trigger
@@ -434,8 +438,8 @@ namespace Galdemex.Windows.DynamicUI
                 Property = UIElement.IsFocusedProperty,
                 Value = true
             };
-            cellFocusedTrigger.Setters.Add(new Setter(Control.BackgroundProperty, Brushes.Transparent));
-            cellFocusedTrigger.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(0)));
+            cellFocusedTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, Brushes.Transparent));
+            cellFocusedTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.BorderThicknessProperty, new Thickness(0)));
             cellStyle.Triggers.Add(cellFocusedTrigger);
             
             dataGrid.CellStyle = cellStyle;
@@ -457,7 +461,7 @@ namespace Galdemex.Windows.DynamicUI
             };
             // The selected colour is set directly on the row in IsKeyboardFocusWithinChanged, not
             // through this trigger.
-            rowSelectedTrigger.Setters.Add(new Setter(Control.BackgroundProperty, Brushes.Transparent));
+            rowSelectedTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, Brushes.Transparent));
             rowStyle.Triggers.Add(rowSelectedTrigger);
 
             dataGrid.RowStyle = rowStyle;
@@ -535,8 +539,8 @@ namespace Galdemex.Windows.DynamicUI
             var backgroundBrush = this.GetConfiguredBrush(a.dq.bby()) ?? new SolidColorBrush(AppTheme.ColorsGen.TableBackground(isDark));
             var alternatingBrush = this.GetConfiguredBrush(a.dq.bbz()) ?? new SolidColorBrush(AppTheme.ColorsGen.TableRowAlt(isDark));
             var foregroundBrush = this.GetConfiguredBrush(a.dq.bax()) ?? new SolidColorBrush(AppTheme.ColorsGen.TextPrimary(isDark));
-            var selectedBrush = this.GetConfiguredBrush(a.dq.bcj()) ?? new SolidColorBrush(AppTheme.ColorsGen.TableSelected(isDark, isDarkTheme));
-            var selectedUnfocusedBrush = this.GetConfiguredBrush(a.dq.bck()) ?? new SolidColorBrush(AppTheme.ColorsGen.TableSelectedFocus(isDark, isDarkTheme));
+            var selectedBrush = this.GetConfiguredBrush(a.dq.bcj()) ?? new SolidColorBrush(AppTheme.ColorsGen.TableSelected(isDark, seedColor));
+            var selectedUnfocusedBrush = this.GetConfiguredBrush(a.dq.bck()) ?? new SolidColorBrush(AppTheme.ColorsGen.TableSelectedFocus(isDark, seedColor));
             // Selected text is white in light mode and black in dark mode unless a brush is
             // configured.
             var selectedForegroundBrush = this.GetConfiguredBrush(a.dq.bcl()) ?? (!isDark ? Brushes.White : Brushes.Black);
@@ -558,9 +562,9 @@ namespace Galdemex.Windows.DynamicUI
             // there is no selection, no record column, or the row has fewer cells than that index.
             browseContainer.GetSelectedValuesFunc = () => {
                 if (recordColumnIndex >= 0
-                    && dataGrid.SelectedItem is System.Collections.IList cells
-                    && recordColumnIndex < cells.Count) {
-                    return Convert.ToString(cells[recordColumnIndex]);
+                    && dataGrid.SelectedItem is BrowseRow row
+                    && recordColumnIndex < row.Values.Count) {
+                    return row.Values[recordColumnIndex];
                 }
                 return string.Empty;
             };
@@ -731,7 +735,7 @@ namespace Galdemex.Windows.DynamicUI
 
                     // Outer margins are 0 on the first and last button, so the row lines up with
                     // the table edges, and inner gaps are split in half on each side.
-                    var button = new Button
+                    var button = new System.Windows.Controls.Button
                     {
                         Content = buttonText,
                         Padding = UiDimensions.ButtonPadding,
@@ -801,7 +805,7 @@ namespace Galdemex.Windows.DynamicUI
             dataGrid.MinHeight = gridMinHeight;
             browseContainer.MinHeight = minHeight;
 
-            fillContainers.Add(new ViewGenerator.FillLayoutInfo
+            amp.Add(new ViewGenerator.FillLayoutInfo
             {
                 Element = browseContainer,
                 MinHeight = minHeight,
@@ -851,6 +855,260 @@ namespace Galdemex.Windows.DynamicUI
                     okButton.IsEnabled = e.EnableSelecting && dataGrid.SelectedItem != null;
                 }
             }
+        }
+
+        /// <summary>
+        /// The filter box selects its text when it gets focus, and Enter sends the filter: the
+        /// column and the operator chosen beside it in the filter row, and the box's text. Both
+        /// choices are remembered for the next time this browse is built.
+        /// </summary>
+        private void ConfigureFilterTextBox(TextBox filterBox)
+        {
+            var selectState = new TextSelectState { Box = filterBox };
+            filterBox.GotKeyboardFocus += selectState.OnGotKeyboardFocus;
+            filterBox.PreviewMouseLeftButtonDown += selectState.OnPreviewMouseDown;
+            filterBox.PreviewKeyDown += (s, keyEventArgs) => {
+                if (keyEventArgs.Key != Key.Enter) {
+                    return;
+                }
+                // The box sits in its own grid in the filter row, whose first two children are the
+                // column and operator selectors; the row is a child of the browse container.
+                if ((filterBox.Parent as FrameworkElement)?.Parent is not Grid filterRow
+                    || filterRow.Parent is not BrowseContainer browseContainer
+                    || browseContainer.Model == null) {
+                    return;
+                }
+                var selectors = filterRow.Children.OfType<ComboBox>().ToList();
+                if (selectors.Count < 2) {
+                    return;
+                }
+                keyEventArgs.Handled = true;
+                // The column is sent as its original index in the Browse's columns, as the
+                // selector's item tags hold it; without a selection the first column is sent.
+                int columnIndex = (selectors[0].SelectedItem as ComboBoxItem)?.Tag is int index ? index : 1;
+                string filterOperator = (selectors[1].SelectedItem as ComboBoxItem)?.Tag as string ?? a.dq.bon();
+                BrowseFilterSettings.SetLastColumnIndex(browseContainer.Model.Id, columnIndex);
+                BrowseFilterSettings.SetLastOperatorIndex(columnIndex, selectors[1].SelectedIndex);
+                var parameters = new Dictionary<string, string>
+                {
+                    { a.dq.byj(), columnIndex.ToString() },
+                    { a.dq.byk(), filterOperator },
+                    { a.dq.byl(), filterBox.Text }
+                };
+                amm?.OnBrowseAction(browseContainer.Model, a.dq.bym(), parameters);
+            };
+        }
+
+        /// <summary>
+        /// The owner's theme brush for the key, or null when the owner has none.
+        /// </summary>
+        private Brush? GetConfiguredBrush(string key)
+        {
+            return (amm as IThemeContext)?.FindThemeBrush(key);
+        }
+
+        /// <summary>
+        /// The owner's mode; the application's when the owner has no theme.
+        /// </summary>
+        private bool IsDarkMode()
+        {
+            return (amm as IThemeContext)?.IsDark ?? ThemeManager.IsDark;
+        }
+
+        private static bool IsDarkTheme()
+        {
+            return ThemeManager.IsDark;
+        }
+
+        /// <summary>
+        /// Numbers, money and dates are aligned right; text and anything unknown left.
+        /// </summary>
+        private static bool IsRightAlignedColumn(string? dataType)
+        {
+            return dataType != null && RightAlignedDataTypes.Contains(dataType.Trim());
+        }
+
+        private static readonly HashSet<string> RightAlignedDataTypes = new(StringComparer.OrdinalIgnoreCase)
+        {
+            "number", "numeric", "int", "integer", "decimal", "double", "float",
+            "money", "currency", "date", "datetime", "time"
+        };
+
+        /// <summary>
+        /// A limited fill area keeps to its minimum height; an unlimited one has no height limit.
+        /// </summary>
+        private static void FillContainerDimension(FrameworkElement element, bool limit)
+        {
+            element.MaxHeight = limit ? element.MinHeight : double.PositiveInfinity;
+        }
+
+        /// <summary>
+        /// The listener the generated form reports its events to.
+        /// </summary>
+        private readonly IFormActionListener amm;
+
+        /// <summary>
+        /// The fill areas of the form being built.
+        /// </summary>
+        private readonly List<FillLayoutInfo> amp = new();
+
+        /// <summary>
+        /// One area of the form that takes the height left over. ApplyMode(true) limits it to its
+        /// minimum height while the form scrolls; ApplyMode(false) lifts the limit.
+        /// </summary>
+        public sealed class FillLayoutInfo
+        {
+            public UIElement Element { get; set; } = null!;
+
+            public double MinHeight { get; set; }
+
+            public Action<bool> ApplyMode { get; set; } = null!;
+        }
+
+        private bool amu(Control control)
+        {
+            return StaticHandlers.ans.IsFillControl(control);
+        }
+
+        /// <summary>
+        /// True when element is ancestor or lies below it, following visual parents and, where
+        /// there is none, logical parents.
+        /// </summary>
+        public static bool IsDescendantOf(DependencyObject? element, DependencyObject? ancestor)
+        {
+            while (element != null)
+            {
+                if (ReferenceEquals(element, ancestor))
+                {
+                    return true;
+                }
+                DependencyObject? parent = element is Visual || element is System.Windows.Media.Media3D.Visual3D ? VisualTreeHelper.GetParent(element) : null;
+                element = parent ?? LogicalTreeHelper.GetParent(element);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The first descendant of type T in the visual tree, depth first, or null.
+        /// </summary>
+        public static T? GetVisualChild<T>(DependencyObject? parent) where T : DependencyObject
+        {
+            if (parent == null)
+            {
+                return null;
+            }
+            int count = VisualTreeHelper.GetChildrenCount(parent);
+            for (int i = 0; i < count; i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(parent, i);
+                if (child is T found)
+                {
+                    return found;
+                }
+                T? descendant = GetVisualChild<T>(child);
+                if (descendant != null)
+                {
+                    return descendant;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Server colours are hex digits that may lack the leading '#' ColorConverter needs; it is
+        /// added to those. Named colours and text that already has it pass unchanged.
+        /// </summary>
+        public static string FormatColor(string? color)
+        {
+            string text = color?.Trim() ?? string.Empty;
+            return text.Length > 0 && text[0] != '#' && text.All(Uri.IsHexDigit) ? "#" + text : text;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct RECT
+        {
+            public int ank;
+            public int anl;
+            public int anm;
+            public int ann;
+
+            public int Width => anm - ank;
+
+            public int Height => ann - anl;
+        }
+
+        /// <summary>
+        /// Keeps the browser's script errors from showing dialogs: Silent is set on the browser
+        /// object behind the control, reached through the same field as the zoom.
+        /// </summary>
+        private static void ams(WebBrowser browser)
+        {
+            try
+            {
+                object? activeX = typeof(WebBrowser).GetField("_axIWebBrowser2", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(browser);
+                activeX?.GetType().InvokeMember("Silent", BindingFlags.SetProperty, null, activeX, new object[] { true });
+            }
+            catch
+            {
+            }
+        }
+
+        [DllImport("user32.dll", EntryPoint = "GetWindowRect")]
+        private static extern bool ams(nint hWnd, out RECT rect);
+
+        [DllImport("gdi32.dll", EntryPoint = "CreateRectRgn")]
+        private static extern nint ams(int left, int top, int right, int bottom);
+
+        /// <summary>
+        /// Applies the region to the window, which then owns it.
+        /// </summary>
+        [DllImport("user32.dll", EntryPoint = "SetWindowRgn")]
+        private static extern int ams(nint hWnd, nint region, bool redraw);
+
+        [DllImport("gdi32.dll")]
+        private static extern nint CreateSolidBrush(int color);
+
+        [DllImport("user32.dll")]
+        private static extern bool EnumChildWindows(nint hWndParent, EnumWindowsProc callback, nint lParam);
+
+        [DllImport("user32.dll", EntryPoint = "SetClassLongPtrW")]
+        private static extern nint SetClassLongPtr64(nint hWnd, int index, nint value);
+
+        [DllImport("user32.dll", EntryPoint = "SetClassLongW")]
+        private static extern int SetClassLong32(nint hWnd, int index, int value);
+
+        /// <summary>
+        /// SetClassLongPtr: 64-bit user32 exports it, a 32-bit process calls SetClassLong.
+        /// </summary>
+        private static nint amt(nint hWnd, int index, nint value)
+        {
+            return IntPtr.Size == 8 ? SetClassLongPtr64(hWnd, index, value) : SetClassLong32(hWnd, index, (int)value);
+        }
+
+        /// <summary>
+        /// A window class keeps its background brush, so one brush per colour is made and kept.
+        /// </summary>
+        private static readonly Dictionary<Color, nint> SolidBrushes = new();
+
+        /// <summary>
+        /// Paints the browser window and each of its child windows with the page colour: their
+        /// class background (GCLP_HBRBACKGROUND, -10) becomes a solid brush of it.
+        /// </summary>
+        private static void ams(nint hWnd, Color color)
+        {
+            // A zero handle would make EnumChildWindows walk every top-level window.
+            if (hWnd == 0)
+            {
+                return;
+            }
+            if (!SolidBrushes.TryGetValue(color, out nint brush))
+            {
+                brush = CreateSolidBrush(color.R | color.G << 8 | color.B << 16);
+                SolidBrushes[color] = brush;
+            }
+            amt(hWnd, -10, brush);
+            var state = new ChildWindowState { handle = brush };
+            EnumChildWindows(hWnd, state.ApplyToChild, 0);
         }
     }
 }
