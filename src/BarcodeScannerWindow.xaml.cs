@@ -130,6 +130,8 @@ public partial class BarcodeScannerWindow : Window
     {
         TxtNothingScanned.Visibility = Visibility.Collapsed;
         TxtLastScan.Text = $"{code}  [{symbology}, {rawSymbology}]";
+        ScannedCode = code;
+        ScannedType = GetCleanSymbologyType(symbology, rawSymbology);
 
         if (IsMultiscan)
         {
@@ -139,8 +141,6 @@ public partial class BarcodeScannerWindow : Window
         }
         else
         {
-            ScannedCode = code;
-            ScannedType = GetCleanSymbologyType(symbology, rawSymbology);
             TxtCode.Text = code;
             TxtCode.CaretIndex = TxtCode.Text.Length;
         }
@@ -162,19 +162,6 @@ public partial class BarcodeScannerWindow : Window
         config.Scanner.IsMultiscan = IsMultiscan;
         ConfigManager.Save(config);
         TxtCode.Focus();
-    }
-
-    private void BtnRemoveItem_Click(object sender, RoutedEventArgs e)
-    {
-        if (LbScanned.SelectedItem is not ScannedBarcodeItem item) return;
-        ScannedCodesList.Remove(item);
-        RefreshScannedList();
-    }
-
-    private void BtnClearItems_Click(object sender, RoutedEventArgs e)
-    {
-        ScannedCodesList.Clear();
-        RefreshScannedList();
     }
 
     private void BtnOk_Click(object sender, RoutedEventArgs e)
