@@ -865,7 +865,6 @@ namespace Galdemex.Windows.DynamicUI
         private void ConfigureFilterTextBox(TextBox filterBox)
         {
             var selectState = new TextSelectState { Box = filterBox };
-            filterBox.GotKeyboardFocus += selectState.OnGotKeyboardFocus;
             filterBox.PreviewMouseLeftButtonDown += selectState.OnPreviewMouseDown;
             filterBox.PreviewKeyDown += (s, keyEventArgs) => {
                 if (keyEventArgs.Key != Key.Enter) {
