@@ -255,6 +255,8 @@ public static class AppTheme
         res["FormTabBorder"] = Brush(ColorsGen.TabBorder(isDark, seed));
         res["FormTabBackgroundActive"] = Brush(ColorsGen.TabBackgroundActive(isDark));
         res["FormTabBackgroundInactive"] = Brush(ColorsGen.TabBackgroundInactive(isDark, seed));
+        res[a.dq.bbx()] = Brush(ColorsGen.TabBackgroundInactive(isDark, seed));
+        res[a.dq.bcd()] = Brush(ColorsGen.ButtonBackgroundFocus(isDark, seed));
 
         res["FormTableBackground"] = Brush(ColorsGen.TableBackground(isDark));
         res["FormTableRowAlt"] = Brush(ColorsGen.TableRowAlt(isDark));
