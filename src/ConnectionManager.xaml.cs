@@ -42,7 +42,7 @@ public partial class ConnectionManagerWindow : Window
         ThemeManager.RegisterWindow(this);
         if (owner != null) ThemeManager.ApplyOwnerContext(this, owner);
 
-        ScaleManager.RegisterScalableContent(_contentRoot, this);
+        ScaleManager.RegisterScalableContent(_contentRoot, this, windowSizeToContent: true);
 
         // Při zavření zkontroluj rozpracované změny
         Closing += OnWindowClosing;

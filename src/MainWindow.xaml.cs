@@ -122,8 +122,8 @@ public partial class MainWindow : Window, IThemeContext
       ThemeManager.RegisterWindow(this);
 
       // 2. Register layout elements with ScaleManager for responsive scaling
-      ScaleManager.RegisterScalableContent(RootGrid, this);
-      ScaleManager.RegisterScalableContent(FormStackPanel, this);
+      ScaleManager.RegisterScalableContent(RootGrid, this, enableAnimation: true);
+      ScaleManager.RegisterScalableContent(FormStackPanel, this, enableAnimation: true);
 
       // 3. Set dynamic version label
       var version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;

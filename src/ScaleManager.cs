@@ -3,6 +3,7 @@ namespace Galdemex.Windows
     using System;
     using System.Windows;
     using System.Windows.Media;
+    using System.Windows.Media.Animation;
     using System.Windows.Input;
     using System.Collections.Generic;
 
@@ -73,9 +74,12 @@ namespace Galdemex.Windows
         /// <param name="content">FrameworkElement kořene UI.</param>
         /// <param name="window">Nadřazené okno (volitelně pro hotkeys).</param>
         /// <param name="allowCtrlZero">Má Ctrl+0 nulovat zoom (true pro hl. okna, false pro popupy / modaly).</param>
-        public static void RegisterScalableContent(FrameworkElement content, Window window = null, bool allowCtrlZero = true)
+        /// <param name="enableAnimation">Má se změna měřítka animovat.</param>
+        /// <param name="windowSizeToContent">Má se okno přizpůsobit velikosti obsahu.</param>
+        public static void RegisterScalableContent(FrameworkElement content, Window window = null, bool allowCtrlZero = true, bool enableAnimation = false, bool windowSizeToContent = false)
         {
             if (content == null) return;
+            if (windowSizeToContent && window != null) window.SizeToContent = SizeToContent.WidthAndHeight;
 
             // Zjisti lokálního "Managera" (rodiče nebo svého)
             var themeContext = window?.Owner as Galdemex.Windows.DynamicUI.IThemeContext 
@@ -88,6 +92,13 @@ namespace Galdemex.Windows
 
             Action<double> onGlobalScaleChanged = (newScale) =>
             {
+                if (enableAnimation)
+                {
+                    var animation = new DoubleAnimation(newScale, TimeSpan.FromMilliseconds(150));
+                    scaleTransform.BeginAnimation(ScaleTransform.ScaleXProperty, animation);
+                    scaleTransform.BeginAnimation(ScaleTransform.ScaleYProperty, animation);
+                    return;
+                }
                 scaleTransform.ScaleX = newScale;
                 scaleTransform.ScaleY = newScale;
             };
