@@ -113,10 +113,12 @@ static string? Text(JsonElement cell) => cell.ValueKind switch
     _ => cell.GetRawText()
 };
 
-// Loads the form, shows the received event in the label "echo" and carries the received control values back.
+// Loads the form, shows the chosen tab page, shows the received event in the label "echo" and carries the received control values back.
 string BuildForm(string name, Dictionary<string, string?> eventParams, Dictionary<string, string> values)
 {
     var doc = XDocument.Load(Path.Combine(formsDir, name + ".xml"));
+    if (eventParams.GetValueOrDefault("Event_Key") == "EventTAB")
+        foreach (var tab in doc.Descendants("tab")) tab.SetAttributeValue("index", eventParams.GetValueOrDefault("Event_TargetId"));
     foreach (var e in doc.Descendants())
     {
         var id = (string?)e.Attribute("id");
