@@ -88,7 +88,7 @@ public class FormParserTests
         Assert.Equal(new[] { ("Key", true), ("Amount", false) }, browse.Columns.Select(c => (c.Caption!, c.Invisible)));
         Assert.Equal(new[] { "2", "7" }, browse.Rows[1].Values);
         Assert.Empty(browse.Children);
-        Assert.Equal((true, 1, FilterOperators.StartsWith), (browse.RowFilter, browse.FilterColumn, browse.FilterOperator));
+        Assert.Equal((true, 1, FilterOperators.Undefined), (browse.RowFilter, browse.FilterColumn, browse.FilterOperator));
         Assert.Equal((true, false, true), (browse.ButtonOK, browse.ButtonCancel, browse.NavNext));
 
         var filtered = Assert.IsType<Browse>(Parse("""<browse filterColumn="2" filterOperator="contains" filterValue="x"/>"""));
@@ -148,6 +148,23 @@ public class FormParserTests
         Assert.Equal("http://localhost/x.png", Assert.IsType<Picture>(form.Children[2]).Url);
         var canvas = Assert.IsType<CanvasControl>(form.Children[3]);
         Assert.Equal((200, 100, "#000", 3), (canvas.Width, canvas.Height, canvas.LineColor, canvas.LineWidth));
+    }
+
+    [Fact]
+    public void LabelTextAndHtmlTextFallBackWhenThereIsNoMarkup()
+    {
+        var form = Parse("""
+            <form>
+              <label id="a" text="Hi"/>
+              <label id="b">Inner</label>
+              <html id="h"><![CDATA[<b>Stock</b> low]]></html>
+              <html id="e">&lt;b&gt;x&lt;/b&gt;</html>
+            </form>
+            """);
+
+        Assert.Equal(new[] { "Hi", "Inner" }, form.Children.Take(2).Select(c => c.Text));
+        Assert.Equal("<b>Stock</b> low", Assert.IsType<HtmlControl>(form.Children[2]).Content);
+        Assert.Equal("<b>x</b>", Assert.IsType<HtmlControl>(form.Children[3]).Content);
     }
 
     [Fact]

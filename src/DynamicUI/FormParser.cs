@@ -52,9 +52,10 @@ namespace Galdemex.Windows.DynamicUI
             };
 
             // The shared attributes are applied after the tag-specific parser has run. They
-            // overwrite whatever that parser set for Id, Text, BgColor, Invisible and Weight.
+            // overwrite whatever that parser set for Id, BgColor, Invisible and Weight; Text keeps
+            // the parser's value when there is no title.
             control.Id = (string)e.Attribute(OneTag.AttId);
-            control.Text = (string)e.Attribute(OneTag.AttTitle);
+            control.Text = (string)e.Attribute(OneTag.AttTitle) ?? control.Text;
             control.BgColor = (string)e.Attribute(OneTag.AttBgcolor);
             control.Invisible = (bool?)e.Attribute(OneTag.AttInvisible) ?? false;
             control.Weight = (int?)e.Attribute(OneTag.AttWeight) ?? 0;
@@ -400,7 +401,7 @@ namespace Galdemex.Windows.DynamicUI
                 SelectFirstRow = (bool?)e.Attribute(OneTag.SelectFirstRowAttribute) ?? true,
                 RowFilter = (bool?)e.Attribute(OneTag.RowFilterAttribute) ?? false,
                 FilterColumn = (int?)e.Attribute(OneTag.FilterColumnAttribute) ?? 1,
-                FilterOperator = Enum.TryParse<FilterOperators>((string)e.Attribute(OneTag.FilterOperatorAttribute), true, out var filterOp) ? filterOp : FilterOperators.StartsWith,
+                FilterOperator = Enum.TryParse<FilterOperators>((string)e.Attribute(OneTag.FilterOperatorAttribute), true, out var filterOp) ? filterOp : FilterOperators.Undefined,
                 FilterValue = (string)e.Attribute(OneTag.FilterValueAttribute),
                 ButtonOK = (bool?)e.Attribute(OneTag.ButtonOkAttribute) ?? false,
                 ButtonCancel = (bool?)e.Attribute(OneTag.ButtonCancelAttribute) ?? false,
@@ -481,8 +482,7 @@ namespace Galdemex.Windows.DynamicUI
                 reader.MoveToContent();
                 // The inner XML keeps the child markup as a string instead of flattening it. Plain
                 // text is the fallback, and the result is never null.
-                content = reader.ReadInnerXml();
-                if (string.IsNullOrEmpty(content)) content = e.Value;
+                content = e.HasElements ? reader.ReadInnerXml() : e.Value;
             }
 
             return new HtmlControl { Content = content ?? CodeLang.Empty };
