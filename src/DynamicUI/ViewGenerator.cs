@@ -129,7 +129,7 @@ namespace Galdemex.Windows.DynamicUI
                 var columnSelectorNav = new ComboBoxNavigationController(
                     columnSelector,
                     () => columnSelector.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next)), // Enter moves to next element
-                    (args) => filterActionWithColumnType?.Invoke(false) // Escape resets filter
+                    (args) => filterActionWithColumnType?.Invoke(IsSelectedColumnLogical()) // Escape resets filter
                 );
 
                 // Each item's tag is the column's original index in e.Columns, not its position in
@@ -143,11 +143,13 @@ namespace Galdemex.Windows.DynamicUI
                     columnSelector.Items.Add(item);
                 }
                 
-                // Restore last selected column for this Browse
+                // Restore last selected column for this Browse, or the server's filter column when
+                // none is saved
                 int defaultColumnIndex = 0;
-                // If the saved column index is not among the visible columns, FindIndex returns -1
+                int savedColumnIndex = BrowseFilterSettings.GetLastColumnIndex(e.Id);
+                // If that column index is not among the visible columns, FindIndex returns -1
                 // and the first visible column stays selected.
-                int foundIndex = visibleColumns.FindIndex(vc => vc.originalIndex == BrowseFilterSettings.GetLastColumnIndex(e.Id));
+                int foundIndex = visibleColumns.FindIndex(vc => vc.originalIndex == (savedColumnIndex >= 0 ? savedColumnIndex : e.FilterColumn));
                 if (foundIndex >= 0) {
                     defaultColumnIndex = foundIndex;
                 }
@@ -177,7 +179,7 @@ namespace Galdemex.Windows.DynamicUI
                 // Initialize operator ComboBoxNavigationController
                 var operatorSelectorNav = new ComboBoxNavigationController(operatorSelector,
                     () => (Keyboard.FocusedElement as UIElement)?.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next)),
-                    (args) => filterActionWithColumnType?.Invoke(false));
+                    (args) => filterActionWithColumnType?.Invoke(IsSelectedColumnLogical()));
 
                 // Operator items (10 operators)
                 var operators = new List<(string displayName, string value)>
@@ -195,7 +197,7 @@ namespace Galdemex.Windows.DynamicUI
                 };
 
                 // Points the Escape handlers of both selectors at the operator refill. They call
-                // it with false, which shows the full operator list.
+                // it for the column now selected.
                 filterActionWithColumnType = FilterActionWithColumnType;
 
                 // Container for input and X button
@@ -261,15 +263,14 @@ namespace Galdemex.Windows.DynamicUI
                 if (visibleColumns.Count > 0)
                 {
                     // Uses the column restored above, so the operator list matches the column
-                    // shown at start-up. A column with an empty DataType is treated like a logical
-                    // one.
+                    // shown at start-up. A column with an empty DataType is treated as text.
                     var firstColumn = visibleColumns[defaultColumnIndex].column;
-                    bool isLogical = string.Equals(firstColumn.DataType, a.dq.bph(), StringComparison.OrdinalIgnoreCase) ||
-                                   string.IsNullOrEmpty(firstColumn.DataType);
-                    // Fills the operator selector once at build time; later it is refilled only
-                    // through the Escape handlers.
+                    bool isLogical = string.Equals(firstColumn.DataType, a.dq.bph(), StringComparison.OrdinalIgnoreCase);
+                    // Fills the operator selector at build time; later it is refilled when the
+                    // column changes and through the Escape handlers.
                     FilterActionWithColumnType(isLogical);
                 }
+                columnSelector.SelectionChanged += (s, ev) => FilterActionWithColumnType(IsSelectedColumnLogical());
 
                 // The X button is added after the TextBox, so it draws on top of the input's right
                 // padding.
@@ -300,10 +301,9 @@ namespace Galdemex.Windows.DynamicUI
                         operatorSelector.Items.Add(operatorSelectorNav.CreateComboBoxItem(displayName, value));
                     }
 
-                    // Reads the saved operator for the saved column, not for the column currently
-                    // selected in the combo box.
+                    // Reads the saved operator for the column currently selected in the combo box.
                     int savedOperatorIndex = BrowseFilterSettings.GetLastOperatorIndex(
-                        BrowseFilterSettings.GetLastColumnIndex(e.Id));
+                        columnSelector.SelectedItem is ComboBoxItem { Tag: int selectedColumn } ? selectedColumn : -1);
 
                     // Priority: the operator sent with the Browse, if it is in the current list;
                     // then the saved index, if it is in range; otherwise index 2, or the last item
@@ -328,6 +328,13 @@ namespace Galdemex.Windows.DynamicUI
                     operatorSelector.SelectedIndex = operatorIndex;
                     operatorSelectorNav.UpdateSelectedItemDisplay();
                 }
+
+                // The same logical test as at start-up, for the column now selected.
+                bool IsSelectedColumnLogical()
+                {
+                    return columnSelector.SelectedIndex >= 0
+                        && string.Equals(visibleColumns[columnSelector.SelectedIndex].column.DataType, a.dq.bph(), StringComparison.OrdinalIgnoreCase);
+                }
             }
 
             // 3. DataGrid
@@ -335,7 +342,7 @@ namespace Galdemex.Windows.DynamicUI
             {
                 AutoGenerateColumns = false,
                 IsReadOnly = true,
-                SelectionMode = DataGridSelectionMode.Single,
+                SelectionMode = e.MultiSelect ? DataGridSelectionMode.Extended : DataGridSelectionMode.Single,
                 HeadersVisibility = DataGridHeadersVisibility.Column,
                 CanUserAddRows = false,
                 RowHeight = UiDimensions.BrowseRowHeight, // Unified row height
@@ -459,8 +466,8 @@ namespace Galdemex.Windows.DynamicUI
                 Property = DataGridRow.IsSelectedProperty,
                 Value = true
             };
-            // The selected colour is set directly on the row in IsKeyboardFocusWithinChanged, not
-            // through this trigger.
+            // The selected colour is set directly on the row in LoadingRow, SelectionChanged and
+            // IsKeyboardFocusWithinChanged, not through this trigger.
             rowSelectedTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, Brushes.Transparent));
             rowStyle.Triggers.Add(rowSelectedTrigger);
 
@@ -553,14 +560,19 @@ namespace Galdemex.Windows.DynamicUI
             dataGrid.LoadingRow += (s, args) =>
             {
                 // Rows are recycled while scrolling, so the colour is set again each time a row is
-                // loaded. Even indices get the base brush and odd ones the alternating brush.
-                args.Row.Background = args.Row.GetIndex() % 2 == 0 ? backgroundBrush : alternatingBrush;
-                args.Row.Foreground = foregroundBrush;
+                // loaded.
+                ColorRow(args.Row);
             };
 
             // Returns the record-column cell of the selected row. It returns an empty string when
             // there is no selection, no record column, or the row has fewer cells than that index.
+            // With multiSelect, the cells of all selected rows are joined in row order.
             browseContainer.GetSelectedValuesFunc = () => {
+                if (e.MultiSelect) {
+                    return string.Join(a.dq.bye(), e.Rows
+                        .Where(row => recordColumnIndex >= 0 && recordColumnIndex < row.Values.Count && dataGrid.SelectedItems.Contains(row))
+                        .Select(row => row.Values[recordColumnIndex]));
+                }
                 if (recordColumnIndex >= 0
                     && dataGrid.SelectedItem is BrowseRow row
                     && recordColumnIndex < row.Values.Count) {
@@ -586,8 +598,15 @@ namespace Galdemex.Windows.DynamicUI
                 }
             };
             // OK stays in step with the selection: it is enabled only while a row is selected and
-            // selecting is allowed.
-            dataGrid.SelectionChanged += (s, selectionEvent) => UpdateOkButtonState();
+            // selecting is allowed. The rows that left or joined the selection are recoloured.
+            dataGrid.SelectionChanged += (s, selectionEvent) => {
+                UpdateOkButtonState();
+                foreach (var item in selectionEvent.RemovedItems.Cast<object>().Concat(selectionEvent.AddedItems.Cast<object>())) {
+                    if (dataGrid.ItemContainerGenerator.ContainerFromItem(item) is DataGridRow row) {
+                        ColorRow(row);
+                    }
+                }
+            };
             dataGrid.CurrentCellChanged += (s, cellEvent) => {
                 // IndexOf returns -1 when there is no current item.
                 keyboardNavigatedRowIndex = dataGrid.Items.IndexOf(dataGrid.CurrentItem);
@@ -788,6 +807,11 @@ namespace Galdemex.Windows.DynamicUI
                 browseContainer.Children.Add(buttonPanel);
             }
 
+            // Selected once the rows and the OK button exist, so the selection handler enables OK.
+            if (e.SelectFirstRow && e.EnableSelecting) {
+                selectRow(0);
+            }
+
             bool hasHeading = !string.IsNullOrEmpty(e.Text);
             bool hasFilter = e.RowFilter && visibleColumns.Count > 0;
             
@@ -854,6 +878,16 @@ namespace Galdemex.Windows.DynamicUI
                 if (okButton != null) {
                     okButton.IsEnabled = e.EnableSelecting && dataGrid.SelectedItem != null;
                 }
+            }
+
+            // A selected row gets the selected colours by focus state, any other its stripe brush by
+            // index: even indices the base brush and odd ones the alternating brush.
+            void ColorRow(DataGridRow row)
+            {
+                bool isSelected = dataGrid.SelectedItems.Contains(row.Item);
+                row.Background = !isSelected ? (row.GetIndex() % 2 == 0 ? backgroundBrush : alternatingBrush)
+                    : dataGrid.IsKeyboardFocusWithin ? selectedBrush : selectedUnfocusedBrush;
+                row.Foreground = isSelected ? selectedForegroundBrush : foregroundBrush;
             }
         }
 
