@@ -645,11 +645,10 @@ public partial class ViewGenerator
         // Hooked after the preselection, so only a user's choice is reported.
         var state = new ListBoxState { Model = model, Combo = combo, Generator = this };
         combo.SelectionChanged += (sender, args) => state.NotifySelectionChanged();
-        if (!model.Valid)
-        {
-            AppTheme.SetIsInvalid(combo, true);
-        }
-        FrameworkElement view = WithLabel(model.Label, model.LabelColor, model.LabelPosition, model.Ratio, combo, out _);
+        // The default ComboBox template does not draw the combo's BorderBrush, so an invalid list
+        // box gets a red frame around it.
+        FrameworkElement editor = model.Valid ? combo : new Border { BorderBrush = Brushes.Red, BorderThickness = new Thickness(1), Child = combo };
+        FrameworkElement view = WithLabel(model.Label, model.LabelColor, model.LabelPosition, model.Ratio, editor, out _);
         view.IsEnabled = model.Enabled;
         return view;
     }
