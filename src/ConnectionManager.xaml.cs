@@ -201,6 +201,8 @@ public partial class ConnectionManagerWindow : Window
     {
         if (_suppressSelectionChange) return;
 
+        // The prompt's save or discard may change the selection, so the profile clicked is kept.
+        var clicked = LbConnections.SelectedItem;
         // Při neuložených změnách se zeptej; při Storno vrať původní výběr
         if (_selected != null && _isDirty && !PromptKeepPendingChange())
         {
@@ -209,6 +211,9 @@ public partial class ConnectionManagerWindow : Window
             _suppressSelectionChange = false;
             return;
         }
+        _suppressSelectionChange = true;
+        LbConnections.SelectedItem = clicked;
+        _suppressSelectionChange = false;
 
         if (LbConnections.SelectedItem is ConnectionProfile p)
         {

@@ -400,6 +400,8 @@ public partial class MainWindow : Window, IThemeContext
    /// </summary>
    private void SaveWindowPosition(bool? isReset = null)
    {
+      // While minimized the window keeps the layout it saved before it was minimized.
+      if (isReset != true && WindowState == WindowState.Minimized) return;
       try
       {
          var config = ConfigManager.Load();
