@@ -867,8 +867,8 @@ public partial class MainWindow : Window, IThemeContext
 
          // A newer selection, a panel click or the timeout may fire after the background work has
          // finished. Its results are dropped then, so only the latest request fills the database
-         // and language lists.
-         if (ct.IsCancellationRequested) return;
+         // and language lists; a timeout or a click still ends in the error below.
+         ct.ThrowIfCancellationRequested();
 
          CmbDatabase.ItemsSource = result.databases;
          CmbDatabase.IsEnabled = true;
@@ -901,6 +901,8 @@ public partial class MainWindow : Window, IThemeContext
       }
       catch (OperationCanceledException)
       {
+         // A newer fetch or login owns the panel and the messages then.
+         if (_loginCts?.Token != ct) return;
          LblGatewayUrl.Text = gatewayUrl;
          ShowError("Connection timed out after 15 seconds.");
       }
@@ -915,7 +917,7 @@ public partial class MainWindow : Window, IThemeContext
       }
       finally
       {
-         ConnectingPanel.Visibility = Visibility.Collapsed;
+         if (_loginCts?.Token == ct) ConnectingPanel.Visibility = Visibility.Collapsed;
       }
    }
 
@@ -993,8 +995,8 @@ public partial class MainWindow : Window, IThemeContext
          }, ct);
 
          // If a newer operation or the timeout cancels the token after LogOn has returned, this
-         // attempt is abandoned here.
-         if (ct.IsCancellationRequested) return;
+         // attempt is abandoned here and its session is logged off.
+         ct.ThrowIfCancellationRequested();
 
          ConnectingTextLabel.Text = "Running startup request handler…";
          profile.LastUsername = username;
@@ -1017,7 +1019,7 @@ public partial class MainWindow : Window, IThemeContext
             }
          }, ct);
 
-         if (ct.IsCancellationRequested) return;
+         ct.ThrowIfCancellationRequested();
 
          if (requestError != null)
          {
@@ -1106,13 +1108,15 @@ public partial class MainWindow : Window, IThemeContext
       catch (OperationCanceledException)
       {
          Task.Run(() => { try { connector?.LogOff(); } catch { } });
+         // A newer fetch or login owns the panel and the messages then.
+         if (_loginCts?.Token != ct) return;
          ConnectingPanel.Visibility = Visibility.Collapsed;
          ShowError("Login timed out after 25 seconds. Please check network and gateway status.");
       }
       catch (Exception ex)
       {
          Task.Run(() => { try { connector?.LogOff(); } catch { } });
-         ConnectingPanel.Visibility = Visibility.Collapsed;
+         if (_loginCts?.Token == ct) ConnectingPanel.Visibility = Visibility.Collapsed;
          // After a cancellation, only the connector is released and no error is shown.
          if (!ct.IsCancellationRequested)
          {
@@ -1122,7 +1126,7 @@ public partial class MainWindow : Window, IThemeContext
       }
       finally
       {
-         ConnectingPanel.Visibility = Visibility.Collapsed;
+         if (_loginCts?.Token == ct) ConnectingPanel.Visibility = Visibility.Collapsed;
       }
    }
 
