@@ -115,8 +115,9 @@ namespace Galdemex.Windows
             if (string.IsNullOrEmpty(profileName) || string.Equals(profileName, a.dq.bdl(), StringComparison.OrdinalIgnoreCase)) return;
             var config = Load();
             var profile = config.Connections.Find(c => string.Equals(c.ProfileName, profileName, StringComparison.OrdinalIgnoreCase));
-            profile?.BarcodeHistory?.Clear();
-            // Saves even when the profile was not found, rewriting the file unchanged.
+            // An unknown profile, or a file that did not load, is left on disk as it is.
+            if (profile == null) return;
+            profile.BarcodeHistory?.Clear();
             Save(config);
         }
 
@@ -192,7 +193,8 @@ namespace Galdemex.Windows
             if (string.IsNullOrEmpty(profileName) || string.Equals(profileName, a.dq.bdl(), StringComparison.OrdinalIgnoreCase)) return;
             var config = Load();
             var profile = config.Connections.Find(c => string.Equals(c.ProfileName, profileName, StringComparison.OrdinalIgnoreCase));
-            profile?.BarcodePresets?.Clear();
+            if (profile == null) return;
+            profile.BarcodePresets?.Clear();
             Save(config);
         }
     }

@@ -64,6 +64,8 @@ public class ConfigManagerTests
         File.WriteAllText(ConfigFile, "{ not json");
 
         var loaded = ConfigManager.Load();
+        ConfigManager.ClearBarcodeHistory(Profile);
+        ConfigManager.ClearBarcodePresets(Profile);
 
         Assert.Empty(loaded.Connections);
         Assert.Null(loaded.SynchroID);
