@@ -508,7 +508,7 @@ public partial class DynamicFormWindow : Window, IFormActionListener, IThemeCont
         initRow["Event_Counter"] = 0;
         initTable.Columns.Add("Username", typeof(string));
         initTable.Columns.Add("Device", typeof(string));
-        initRow["Device"] = "10.99.0.236";
+        initRow["Device"] = Environment.MachineName;
 
         if (!string.IsNullOrEmpty(profile.Domain))
         {
