@@ -268,7 +268,7 @@ public static class AppTheme
         res["FormTableCellHighlight"] = Brush(isDark ? ParseColor("#1E1E1E", Colors.Black) : ParseColor(Colors.White.ToString(), Colors.White));
         res["FormTableFocus"] = Brush(ColorsGen.TableFocus(isDark, seed));
         res["FormCellPrimaryText"] = Brush(ColorsGen.TextPrimary(isDark));
-        res["FormCellSecondaryText"] = Brush(ColorsGen.TextPrimary(isDark));
+        res["FormCellSecondaryText"] = Brush(ColorsGen.TextSecondary(isDark));
 
         res["FormTableSelected"] = Brush(ColorsGen.TableSelected(isDark, seed));
         res["FormTableSelectedFocus"] = Brush(ColorsGen.TableSelectedFocus(isDark, seed));

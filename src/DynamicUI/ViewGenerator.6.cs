@@ -23,14 +23,16 @@ public partial class ViewGenerator {
                         object? primary = GetMember(document, a.dq.byt());
                         if (primary != null && primary is not DBNull) {
                             SetMember(primary, a.dq.byw(), aua);
-                            // The null-forgiving result goes straight into SetMember; if it is
-                            // null, the exception is swallowed by the catch below.
-                            SetMember(GetMember(primary, a.dq.byy())!, a.dq.byx(), aua);
+                            // A missing sub-element is skipped, so the secondary element below is
+                            // still adjusted.
+                            if (GetMember(primary, a.dq.byy()) is { } primaryStyle and not DBNull)
+                                SetMember(primaryStyle, a.dq.byx(), aua);
                         }
                     }
                     object? secondary = GetMember(document, a.dq.byq());
                     if (secondary != null && secondary is not DBNull) {
-                        SetMember(GetMember(secondary, a.dq.byy())!, a.dq.byx(), aua);
+                        if (GetMember(secondary, a.dq.byy()) is { } secondaryStyle and not DBNull)
+                            SetMember(secondaryStyle, a.dq.byx(), aua);
                     }
                 }
             } catch { }
