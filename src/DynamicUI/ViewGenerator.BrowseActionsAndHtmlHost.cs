@@ -28,9 +28,9 @@ namespace Galdemex.Windows.DynamicUI
                     { a.dq.byk(), searchMode },
                     { a.dq.byl(), text }
                 };
-                // When amm is null the search is dropped silently; no handler means nothing is
-                // sent.
-                browse.asa.amm?.OnBrowseAction(browse.arx, a.dq.bym(), parameters);
+                // When actionListener is null the search is dropped silently; no handler means
+                // nothing is sent.
+                browse.asa.actionListener?.OnBrowseAction(browse.arx, a.dq.bym(), parameters);
             }
 
             internal void OnSearchTextChanged(object sender, TextChangedEventArgs e)
@@ -71,7 +71,7 @@ namespace Galdemex.Windows.DynamicUI
                     { a.dq.byf(), value },
                     { a.dq.byg(), text }
                 };
-                owner.asa.amm?.OnBrowseAction(owner.arx, action.Item2, parameters);
+                owner.asa.actionListener?.OnBrowseAction(owner.arx, action.Item2, parameters);
             }
 
             internal void OnActionButtonKeyDown(object sender, KeyEventArgs e)
@@ -183,7 +183,7 @@ namespace Galdemex.Windows.DynamicUI
 
             internal void OnHtmlNavigated(object sender, NavigationEventArgs e)
             {
-                ams(atr);
+                SuppressScriptErrors(atr);
             }
 
             internal void TrySetWebBrowserZoom(double zoomLevel)

@@ -20,7 +20,7 @@ namespace Galdemex.Windows.DynamicUI
         {
             internal System.Windows.Controls.Button GetFirstEnabledButton()
             {
-                System.Windows.Controls.Button button = arp.FirstOrDefault(StaticHandlers.ans.IsButtonEnabled);
+                System.Windows.Controls.Button button = arp.FirstOrDefault(StaticHandlers.Instance.IsButtonEnabled);
                 if (button == null)
                 {
                     button = arq != null && arq.IsEnabled ? arq : null;
@@ -220,7 +220,7 @@ namespace Galdemex.Windows.DynamicUI
                     // Keys are sent in ascending row order, not in the order the rows were
                     // clicked; indexes outside arx.Rows and rows without values are skipped, so
                     // the key list can be shorter than the index list.
-                    foreach (int index in asc.OrderBy(StaticHandlers.ans.SelectIndex))
+                    foreach (int index in asc.OrderBy(StaticHandlers.Instance.SelectIndex))
                     {
                         if (index >= 0 && index < arx.Rows.Count)
                         {
@@ -259,7 +259,7 @@ namespace Galdemex.Windows.DynamicUI
                 {
                     // Sorted for the same reason as the keys, so the Nth index lines up with the
                     // Nth key when no row was skipped.
-                    IEnumerable<string> indexes = asc.OrderBy(StaticHandlers.ans.SelectValue).Select(StaticHandlers.ans.IndexToString);
+                    IEnumerable<string> indexes = asc.OrderBy(StaticHandlers.Instance.SelectValue).Select(StaticHandlers.Instance.IndexToString);
                     return string.Join(a.dq.bye(), indexes);
                 }
                 if (asc.Count > 0)
@@ -286,7 +286,7 @@ namespace Galdemex.Windows.DynamicUI
                     keys = indexes;
                 }
                 Dictionary<string, string> parameters = new Dictionary<string, string> { { a.dq.byf(), indexes }, { a.dq.byg(), keys } };
-                asa.amm?.OnBrowseAction(arx, a.dq.bps(), parameters);
+                asa.actionListener?.OnBrowseAction(arx, a.dq.bps(), parameters);
             }
 
             internal void FocusRow(int index)
@@ -437,7 +437,7 @@ namespace Galdemex.Windows.DynamicUI
                 {
                     int sourceColumn = art[columnIndex].Item1;
                     Dictionary<string, string> parameters = new Dictionary<string, string> { { a.dq.byh(), sourceColumn.ToString() } };
-                    asa.amm?.OnBrowseAction(arx, a.dq.byi(), parameters);
+                    asa.actionListener?.OnBrowseAction(arx, a.dq.byi(), parameters);
                 }
             }
 
@@ -678,7 +678,7 @@ namespace Galdemex.Windows.DynamicUI
                         string keys = GetSelectedKeys();
                         string indexes = GetSelectedIndexes();
                         Dictionary<string, string> parameters = new Dictionary<string, string> { { a.dq.byf(), indexes }, { a.dq.byg(), keys } };
-                        asa.amm?.OnBrowseAction(arx, a.dq.bpx(), parameters);
+                        asa.actionListener?.OnBrowseAction(arx, a.dq.bpx(), parameters);
                         return;
                     }
                 }
@@ -687,7 +687,7 @@ namespace Galdemex.Windows.DynamicUI
                     if (arx.ButtonCancel)
                     {
                         e.Handled = true;
-                        asa.amm?.OnBrowseAction(arx, a.dq.bpz(), new Dictionary<string, string>());
+                        asa.actionListener?.OnBrowseAction(arx, a.dq.bpz(), new Dictionary<string, string>());
                         return;
                     }
                 }
@@ -697,7 +697,7 @@ namespace Galdemex.Windows.DynamicUI
                     {
                         e.Handled = true;
                         string keys = GetSelectedKeys();
-                        asa.amm?.OnBrowseAction(arx, a.dq.bpq(), new Dictionary<string, string> { { a.dq.byg(), keys } });
+                        asa.actionListener?.OnBrowseAction(arx, a.dq.bpq(), new Dictionary<string, string> { { a.dq.byg(), keys } });
                         return;
                     }
                 }
@@ -707,7 +707,7 @@ namespace Galdemex.Windows.DynamicUI
                     {
                         e.Handled = true;
                         string keys = GetSelectedKeys();
-                        asa.amm?.OnBrowseAction(arx, a.dq.bqb(), new Dictionary<string, string> { { a.dq.byg(), keys } });
+                        asa.actionListener?.OnBrowseAction(arx, a.dq.bqb(), new Dictionary<string, string> { { a.dq.byg(), keys } });
                         return;
                     }
                 }
@@ -932,7 +932,7 @@ namespace Galdemex.Windows.DynamicUI
             {
                 operatorCombo.Items.Clear();
                 // Non-text columns get only the operators kept by IsNotReservedKey.
-                foreach ((string, string) entry in isText ? operators : operators.Where(StaticHandlers.ans.IsNotReservedKey).ToList())
+                foreach ((string, string) entry in isText ? operators : operators.Where(StaticHandlers.Instance.IsNotReservedKey).ToList())
                 {
                     ComboBoxItem item = navigation.CreateComboBoxItem(entry.Item2, entry.Item1);
                     operatorCombo.Items.Add(item);

@@ -21,7 +21,7 @@ public partial class ViewGenerator
     /// </summary>
     public ViewGenerator(IFormActionListener listener)
     {
-        amm = listener;
+        actionListener = listener;
     }
 
     /// <summary>
@@ -46,16 +46,16 @@ public partial class ViewGenerator
         var body = new List<(UIElement Element, bool Fill)>();
         foreach (Control control in form.Children)
         {
-            if (StaticHandlers.ans.IsBottomDocked(control))
+            if (StaticHandlers.Instance.IsBottomDocked(control))
             {
                 continue;
             }
             // A control that holds a fill area of its own (a Browse, or a tab showing one) takes
             // the height left over like a fill control.
-            int fillAreas = amp.Count;
+            int fillAreas = fillContainers.Count;
             FrameworkElement element = CreateControl(control);
-            bool fill = StaticHandlers.ans.IsFillControl(control) || amp.Count > fillAreas;
-            if (fill && amp.Count == fillAreas)
+            bool fill = StaticHandlers.Instance.IsFillControl(control) || fillContainers.Count > fillAreas;
+            if (fill && fillContainers.Count == fillAreas)
             {
                 element = CreateFillScroller(element);
             }
@@ -68,7 +68,7 @@ public partial class ViewGenerator
                 body.Add((element, fill));
             }
         }
-        var footer = form.Children.Where(StaticHandlers.ans.IsBottomDockedFooter).Select(CreateControl).ToList();
+        var footer = form.Children.Where(StaticHandlers.Instance.IsBottomDockedFooter).Select(CreateControl).ToList();
 
         if (header.Count > 0)
         {
@@ -124,9 +124,9 @@ public partial class ViewGenerator
             HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled,
             Focusable = false
         };
-        scroller.PreviewMouseWheel += StaticHandlers.ans.ForwardScrollViewerMouseWheel;
+        scroller.PreviewMouseWheel += StaticHandlers.Instance.ForwardScrollViewerMouseWheel;
         var limit = new ScrollLimitState { scrollViewer = scroller, maxHeight = UiDimensions.GetTwoControlsMinHeight() };
-        amp.Add(new FillLayoutInfo { Element = scroller, MinHeight = limit.maxHeight, ApplyMode = limit.SetLimited });
+        fillContainers.Add(new FillLayoutInfo { Element = scroller, MinHeight = limit.maxHeight, ApplyMode = limit.SetLimited });
         return scroller;
     }
 
@@ -297,7 +297,7 @@ public partial class ViewGenerator
             VerticalScrollBarVisibility = ScrollBarVisibility.Disabled,
             Focusable = false
         };
-        headerRow.PreviewMouseWheel += StaticHandlers.ans.ForwardScrollViewerMouseWheel;
+        headerRow.PreviewMouseWheel += StaticHandlers.Instance.ForwardScrollViewerMouseWheel;
         AddLayoutRow(grid, headerRow, GridLength.Auto);
         foreach (Control child in model.Children)
         {
@@ -636,7 +636,7 @@ public partial class ViewGenerator
             VerticalContentAlignment = VerticalAlignment.Center,
             HorizontalAlignment = HorizontalAlignment.Stretch
         };
-        var navigation = new ComboBoxNavigationController(combo, StaticHandlers.ans.DoNothing, _ => { });
+        var navigation = new ComboBoxNavigationController(combo, StaticHandlers.Instance.DoNothing, _ => { });
         foreach (ListItem item in model.Items)
         {
             combo.Items.Add(navigation.CreateComboBoxItem(item.Text, item.Value));
@@ -658,7 +658,7 @@ public partial class ViewGenerator
         var container = (FrameworkElement)CreateBrowse(model);
         foreach (DataGrid grid in LogicalTreeHelper.GetChildren(container).OfType<DataGrid>())
         {
-            grid.PreviewMouseWheel += StaticHandlers.ans.ForwardDataGridMouseWheel;
+            grid.PreviewMouseWheel += StaticHandlers.Instance.ForwardDataGridMouseWheel;
         }
         return container;
     }
@@ -672,7 +672,7 @@ public partial class ViewGenerator
     {
         var browser = new WebBrowser { Visibility = Visibility.Hidden };
         var host = new Border { Tag = model.Id, Child = browser, Margin = UiDimensions.RowMargin };
-        var theme = amm as IThemeContext;
+        var theme = actionListener as IThemeContext;
         if (!TryParseColor(model.BgColor, out Color background))
         {
             background = AppTheme.ColorsGen.SurfaceBackground(IsDarkMode(), theme?.SeedColor ?? ThemeManager.CurrentSeedColor);
@@ -691,7 +691,7 @@ public partial class ViewGenerator
         page.atv = page.auh;
         page.auc = page.OnScaleChanged;
         page.aty.Tick += page.auh;
-        browser.Navigating += StaticHandlers.ans.OnBrowserNavigating;
+        browser.Navigating += StaticHandlers.Instance.OnBrowserNavigating;
         browser.Navigated += page.OnHtmlNavigated;
         browser.Navigated += page.OnBrowserNavigated;
         browser.LoadCompleted += page.aui;
@@ -706,7 +706,7 @@ public partial class ViewGenerator
         if (model.Dock == DockType.Fill)
         {
             host.MinHeight = UiDimensions.GetTwoControlsMinHeight();
-            amp.Add(new FillLayoutInfo { Element = host, MinHeight = host.MinHeight, ApplyMode = limit => FillContainerDimension(host, limit) });
+            fillContainers.Add(new FillLayoutInfo { Element = host, MinHeight = host.MinHeight, ApplyMode = limit => FillContainerDimension(host, limit) });
         }
         return host;
     }
@@ -784,11 +784,11 @@ public partial class ViewGenerator
             HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled,
             Focusable = false
         };
-        scroller.PreviewMouseWheel += StaticHandlers.ans.ForwardScrollViewerMouseWheel;
+        scroller.PreviewMouseWheel += StaticHandlers.Instance.ForwardScrollViewerMouseWheel;
         if (model.Dock == DockType.Fill)
         {
             var height = new ScrollHeightState { Scroller = scroller, FillHeight = UiDimensions.GetTwoControlsMinHeight() };
-            amp.Add(new FillLayoutInfo { Element = scroller, MinHeight = height.FillHeight, ApplyMode = height.ApplyMode });
+            fillContainers.Add(new FillLayoutInfo { Element = scroller, MinHeight = height.FillHeight, ApplyMode = height.ApplyMode });
         }
         return scroller;
     }

@@ -13,7 +13,7 @@ public partial class ViewGenerator
 {
 	private sealed partial class StaticHandlers
 	{
-		internal static readonly StaticHandlers ans = new();
+		internal static readonly StaticHandlers Instance = new();
 
 		internal void ForwardScrollViewerMouseWheel(object sender, MouseWheelEventArgs args)
 		{
@@ -210,7 +210,7 @@ public partial class ViewGenerator
 			}
 			// With no fill areas registered, the scroller keeps whatever scroll bar mode it
 			// already has.
-			if (Form.Generator.amp.Count == 0)
+			if (Form.Generator.fillContainers.Count == 0)
 			{
 				return;
 			}
@@ -236,7 +236,7 @@ public partial class ViewGenerator
 					{
 						footerHeight = ((Form.FooterPanel.ActualHeight > 0.0) ? Form.FooterPanel.ActualHeight : Form.FooterPanel.DesiredSize.Height);
 					}
-					double minimum = Form.Generator.amp.Sum((FillLayoutInfo item) => item.MinHeight);
+					double minimum = Form.Generator.fillContainers.Sum((FillLayoutInfo item) => item.MinHeight);
 					double space = available - headerHeight - footerHeight;
 					// While the scroll bar is Auto, the fit test asks for 10 extra units, so the
 					// layout does not flip back and forth at the exact boundary. Example: minimum
@@ -249,7 +249,7 @@ public partial class ViewGenerator
 					// scroller takes over scrolling.
 					if (space >= required)
 					{
-						foreach (FillLayoutInfo info in Form.Generator.amp)
+						foreach (FillLayoutInfo info in Form.Generator.fillContainers)
 						{
 							info.ApplyMode(obj: false);
 						}
@@ -261,7 +261,7 @@ public partial class ViewGenerator
 					}
 					else
 					{
-						foreach (FillLayoutInfo info in Form.Generator.amp)
+						foreach (FillLayoutInfo info in Form.Generator.fillContainers)
 						{
 							info.ApplyMode(obj: true);
 						}
@@ -312,10 +312,10 @@ public partial class ViewGenerator
 
 		internal bool TakesFullTab(Control control)
 		{
-			// A control takes the full tab when amu accepts it, when it is a Browse, or when it is
+			// A control takes the full tab when IsFillControl accepts it, when it is a Browse, or when it is
 			// an HtmlControl docked to the bottom. Any other HtmlControl dock, or dock value 0,
 			// does not.
-			if (!Generator.amu(control) && !(control is Browse))
+			if (!Generator.IsFillControl(control) && !(control is Browse))
 			{
 				HtmlControl html = control as HtmlControl;
 				if (html != null && html.Dock != 0)
@@ -356,7 +356,7 @@ public partial class ViewGenerator
 			// Clicking the tab that is already selected raises no event.
 			if (Tab.Tabs.SelectedIndex != Index)
 			{
-				Tab.Generator.amm?.OnTabSelected(Tab.Tabs, Index);
+				Tab.Generator.actionListener?.OnTabSelected(Tab.Tabs, Index);
 			}
 		}
 	}
@@ -391,7 +391,7 @@ public partial class ViewGenerator
 			Box.IsChecked = !Box.IsChecked.GetValueOrDefault();
 			if (Model.TriggerChange)
 			{
-				Generator.amm?.OnCheckBoxChanged(Model, Box.IsChecked.GetValueOrDefault());
+				Generator.actionListener?.OnCheckBoxChanged(Model, Box.IsChecked.GetValueOrDefault());
 			}
 		}
 	}
@@ -409,7 +409,7 @@ public partial class ViewGenerator
 			Box.IsChecked = !Box.IsChecked.GetValueOrDefault();
 			if (Model.TriggerChange)
 			{
-				Generator.amm?.OnCheckBoxChanged(Model, Box.IsChecked.GetValueOrDefault());
+				Generator.actionListener?.OnCheckBoxChanged(Model, Box.IsChecked.GetValueOrDefault());
 			}
 		}
 	}
@@ -427,7 +427,7 @@ public partial class ViewGenerator
 			Box.IsChecked = !Box.IsChecked.GetValueOrDefault();
 			if (Model.TriggerChange)
 			{
-				Generator.amm?.OnCheckBoxChanged(Model, Box.IsChecked.GetValueOrDefault());
+				Generator.actionListener?.OnCheckBoxChanged(Model, Box.IsChecked.GetValueOrDefault());
 			}
 		}
 	}
@@ -482,7 +482,7 @@ public partial class ViewGenerator
 
 		internal void OnClick(object sender, RoutedEventArgs args)
 		{
-			Generator.amm?.OnControlAction(Model, Model.Id);
+			Generator.actionListener?.OnControlAction(Model, Model.Id);
 		}
 	}
 
@@ -682,7 +682,7 @@ public partial class ViewGenerator
 			// no further.
 			if (args.Key == Key.Return)
 			{
-				Input.Generator.amm?.OnInputChanged(Input.Model, Box.Password);
+				Input.Generator.actionListener?.OnInputChanged(Input.Model, Box.Password);
 				args.Handled = true;
 			}
 		}
@@ -698,7 +698,7 @@ public partial class ViewGenerator
 		{
 			if (args.Key == Key.Return)
 			{
-				Input.Generator.amm?.OnInputChanged(Input.Model, Box.Text);
+				Input.Generator.actionListener?.OnInputChanged(Input.Model, Box.Text);
 				args.Handled = true;
 			}
 		}
@@ -831,7 +831,7 @@ public partial class ViewGenerator
 
 		internal void OnCheckedChanged(object sender, RoutedEventArgs args)
 		{
-			Generator.amm?.OnCheckBoxChanged(Model, View.IsChecked.GetValueOrDefault());
+			Generator.actionListener?.OnCheckBoxChanged(Model, View.IsChecked.GetValueOrDefault());
 		}
 	}
 
@@ -858,7 +858,7 @@ public partial class ViewGenerator
 				{
 					value = Combo.SelectedValue.ToString() ?? a.dq.bac();
 				}
-				Generator.amm?.OnListBoxChanged(Model, value);
+				Generator.actionListener?.OnListBoxChanged(Model, value);
 			}
 		}
 	}

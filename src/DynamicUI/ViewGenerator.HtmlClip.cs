@@ -31,14 +31,14 @@ public partial class ViewGenerator
                     return;
                 }
                 RECT windowRect;
-                if (!ams(windowHandle, out windowRect) || windowRect.Width <= 0 || windowRect.Height <= 0)
+                if (!GetWindowRect(windowHandle, out windowRect) || windowRect.Width <= 0 || windowRect.Height <= 0)
                 {
                     return;
                 }
-                int left = windowRect.ank;
-                int top = windowRect.anl;
-                int right = windowRect.anm;
-                int bottom = windowRect.ann;
+                int left = windowRect.Left;
+                int top = windowRect.Top;
+                int right = windowRect.Right;
+                int bottom = windowRect.Bottom;
                 if (atu == null)
                 {
                     atu = Window.GetWindow(att);
@@ -161,22 +161,22 @@ public partial class ViewGenerator
                 // The region is relative to the window's own rectangle, so screen bounds are
                 // shifted by its origin and clamped to it. For example, window left 200 and a
                 // visible left edge of 250 give a region left of 50.
-                regionLeft = Math.Max(0, left - windowRect.ank);
-                regionTop = Math.Max(0, top - windowRect.anl);
-                regionRight = Math.Min(windowRect.Width, right - windowRect.ank);
-                regionBottom = Math.Min(windowRect.Height, bottom - windowRect.anl);
+                regionLeft = Math.Max(0, left - windowRect.Left);
+                regionTop = Math.Max(0, top - windowRect.Top);
+                regionRight = Math.Min(windowRect.Width, right - windowRect.Left);
+                regionBottom = Math.Min(windowRect.Height, bottom - windowRect.Top);
                 // If the bounds cross or collapse, such as when a scroll panel moves the page
                 // entirely out of view, an empty 0,0,0,0 region is applied so nothing shows
                 // instead of the whole page.
                 if (regionRight <= regionLeft || regionBottom <= regionTop)
                 {
-                    IntPtr emptyRegion = ams(0, 0, 0, 0);
-                    ams(windowHandle, emptyRegion, true);
+                    IntPtr emptyRegion = CreateRectRgn(0, 0, 0, 0);
+                    SetWindowRgn(windowHandle, emptyRegion, true);
                 }
                 else
                 {
-                    region = ams(regionLeft, regionTop, regionRight, regionBottom);
-                    ams(windowHandle, region, true);
+                    region = CreateRectRgn(regionLeft, regionTop, regionRight, regionBottom);
+                    SetWindowRgn(windowHandle, region, true);
                 }
             }
             catch
@@ -225,7 +225,7 @@ public partial class ViewGenerator
         {
             // After each navigation the clip is recomputed, because the new page may have reset
             // it.
-            ams(GetInternalBrowserHwnd(), atz);
+            PaintWindowBackground(GetInternalBrowserHwnd(), atz);
             TrySetWebBrowserZoom(GetUiScale());
             auk();
         }

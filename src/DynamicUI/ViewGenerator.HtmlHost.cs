@@ -10,7 +10,7 @@ public partial class ViewGenerator {
     private sealed partial class dg {
         internal void OnBrowserNavigated(object sender, NavigationEventArgs e) {
             aty.Stop();
-            ams(GetInternalBrowserHwnd(), atz);
+            PaintWindowBackground(GetInternalBrowserHwnd(), atz);
             try {
                 object document = atr.Document;
                 // An empty document can come back as DBNull rather than null, so both cases are
@@ -44,7 +44,7 @@ public partial class ViewGenerator {
             aul();
         }
         internal void OnScaleChanged(double scale) {
-            ams(GetInternalBrowserHwnd(), atz);
+            PaintWindowBackground(GetInternalBrowserHwnd(), atz);
             TrySetWebBrowserZoom(scale);
             auj();
             auk();
@@ -58,7 +58,7 @@ public partial class ViewGenerator {
                 ScaleManager.ScaleChanged -= auc;
                 ScaleManager.ScaleChanged += auc;
             }
-            ams(GetInternalBrowserHwnd(), atz);
+            PaintWindowBackground(GetInternalBrowserHwnd(), atz);
             TrySetWebBrowserZoom(GetUiScale());
             auj();
             auk();
@@ -175,7 +175,7 @@ public partial class ViewGenerator {
     private sealed class ChildWindowState {
         public nint handle;
         internal bool ApplyToChild(nint child, nint parameter) {
-            amt(child, -10, handle);
+            SetClassLongPtr(child, -10, handle);
             // Returning true continues the enumeration over the remaining child windows.
             return true;
         }
@@ -198,7 +198,7 @@ public partial class ViewGenerator {
             // Enter commits the source text and is marked handled, so no line break is inserted
             // into the box.
             if (e.Key == Key.Enter) {
-                auu.amm?.OnRichBoxChanged(auv, auw.Text);
+                auu.actionListener?.OnRichBoxChanged(auv, auw.Text);
                 e.Handled = true;
             }
         }

@@ -96,7 +96,7 @@ namespace Galdemex.Windows.DynamicUI
 
             internal void NotifyPinChanged(object sender, RoutedEventArgs e)
             {
-                auu.amm?.OnRichBoxPinChanged(auv);
+                auu.actionListener?.OnRichBoxPinChanged(auv);
             }
         }
 

@@ -19,8 +19,8 @@ namespace Galdemex.Windows.DynamicUI
         /// <summary>
         /// Builds the record-list view for one Browse: optional heading, optional filter row, the
         /// record table and a button row. The returned container's MinWidth and MinHeight are
-        /// derived from which of these parts exist, and it is registered in amp so the layout pass
-        /// can stretch it.
+        /// derived from which of these parts exist, and it is registered in fillContainers so the
+        /// layout pass can stretch it.
         /// </summary>
         private UIElement CreateBrowse(Browse e) {
             var browseContainer = new BrowseContainer
@@ -367,7 +367,7 @@ namespace Galdemex.Windows.DynamicUI
             // also take the owner's seed colour, others only isDark.
             bool isDark = IsDarkMode();
             bool isDarkTheme = IsDarkTheme();
-            Color seedColor = (amm as IThemeContext)?.SeedColor ?? ThemeManager.CurrentSeedColor;
+            Color seedColor = (actionListener as IThemeContext)?.SeedColor ?? ThemeManager.CurrentSeedColor;
             
             // Header colours: configured brush, otherwise theme default
             var configuredHeaderBackground = this.GetConfiguredBrush(a.dq.bca());
@@ -829,7 +829,7 @@ namespace Galdemex.Windows.DynamicUI
             dataGrid.MinHeight = gridMinHeight;
             browseContainer.MinHeight = minHeight;
 
-            amp.Add(new ViewGenerator.FillLayoutInfo
+            fillContainers.Add(new ViewGenerator.FillLayoutInfo
             {
                 Element = browseContainer,
                 MinHeight = minHeight,
@@ -928,7 +928,7 @@ namespace Galdemex.Windows.DynamicUI
                     { a.dq.byk(), filterOperator },
                     { a.dq.byl(), filterBox.Text }
                 };
-                amm?.OnBrowseAction(browseContainer.Model, a.dq.bym(), parameters);
+                actionListener?.OnBrowseAction(browseContainer.Model, a.dq.bym(), parameters);
             };
         }
 
@@ -937,7 +937,7 @@ namespace Galdemex.Windows.DynamicUI
         /// </summary>
         private Brush? GetConfiguredBrush(string key)
         {
-            return (amm as IThemeContext)?.FindThemeBrush(key);
+            return (actionListener as IThemeContext)?.FindThemeBrush(key);
         }
 
         /// <summary>
@@ -945,7 +945,7 @@ namespace Galdemex.Windows.DynamicUI
         /// </summary>
         private bool IsDarkMode()
         {
-            return (amm as IThemeContext)?.IsDark ?? ThemeManager.IsDark;
+            return (actionListener as IThemeContext)?.IsDark ?? ThemeManager.IsDark;
         }
 
         private static bool IsDarkTheme()
@@ -978,12 +978,12 @@ namespace Galdemex.Windows.DynamicUI
         /// <summary>
         /// The listener the generated form reports its events to.
         /// </summary>
-        private readonly IFormActionListener amm;
+        private readonly IFormActionListener actionListener;
 
         /// <summary>
         /// The fill areas of the form being built.
         /// </summary>
-        private readonly List<FillLayoutInfo> amp = new();
+        private readonly List<FillLayoutInfo> fillContainers = new();
 
         /// <summary>
         /// One area of the form that takes the height left over. ApplyMode(true) limits it to its
@@ -998,9 +998,9 @@ namespace Galdemex.Windows.DynamicUI
             public Action<bool> ApplyMode { get; set; } = null!;
         }
 
-        private bool amu(Control control)
+        private bool IsFillControl(Control control)
         {
-            return StaticHandlers.ans.IsFillControl(control);
+            return StaticHandlers.Instance.IsFillControl(control);
         }
 
         /// <summary>
@@ -1060,21 +1060,21 @@ namespace Galdemex.Windows.DynamicUI
         [StructLayout(LayoutKind.Sequential)]
         private struct RECT
         {
-            public int ank;
-            public int anl;
-            public int anm;
-            public int ann;
+            public int Left;
+            public int Top;
+            public int Right;
+            public int Bottom;
 
-            public int Width => anm - ank;
+            public int Width => Right - Left;
 
-            public int Height => ann - anl;
+            public int Height => Bottom - Top;
         }
 
         /// <summary>
         /// Keeps the browser's script errors from showing dialogs: Silent is set on the browser
         /// object behind the control, reached through the same field as the zoom.
         /// </summary>
-        private static void ams(WebBrowser browser)
+        private static void SuppressScriptErrors(WebBrowser browser)
         {
             try
             {
@@ -1086,17 +1086,17 @@ namespace Galdemex.Windows.DynamicUI
             }
         }
 
-        [DllImport("user32.dll", EntryPoint = "GetWindowRect")]
-        private static extern bool ams(nint hWnd, out RECT rect);
+        [DllImport("user32.dll")]
+        private static extern bool GetWindowRect(nint hWnd, out RECT rect);
 
-        [DllImport("gdi32.dll", EntryPoint = "CreateRectRgn")]
-        private static extern nint ams(int left, int top, int right, int bottom);
+        [DllImport("gdi32.dll")]
+        private static extern nint CreateRectRgn(int left, int top, int right, int bottom);
 
         /// <summary>
         /// Applies the region to the window, which then owns it.
         /// </summary>
-        [DllImport("user32.dll", EntryPoint = "SetWindowRgn")]
-        private static extern int ams(nint hWnd, nint region, bool redraw);
+        [DllImport("user32.dll")]
+        private static extern int SetWindowRgn(nint hWnd, nint region, bool redraw);
 
         [DllImport("gdi32.dll")]
         private static extern nint CreateSolidBrush(int color);
@@ -1113,7 +1113,7 @@ namespace Galdemex.Windows.DynamicUI
         /// <summary>
         /// SetClassLongPtr: 64-bit user32 exports it, a 32-bit process calls SetClassLong.
         /// </summary>
-        private static nint amt(nint hWnd, int index, nint value)
+        private static nint SetClassLongPtr(nint hWnd, int index, nint value)
         {
             return IntPtr.Size == 8 ? SetClassLongPtr64(hWnd, index, value) : SetClassLong32(hWnd, index, (int)value);
         }
@@ -1127,7 +1127,7 @@ namespace Galdemex.Windows.DynamicUI
         /// Paints the browser window and each of its child windows with the page colour: their
         /// class background (GCLP_HBRBACKGROUND, -10) becomes a solid brush of it.
         /// </summary>
-        private static void ams(nint hWnd, Color color)
+        private static void PaintWindowBackground(nint hWnd, Color color)
         {
             // A zero handle would make EnumChildWindows walk every top-level window.
             if (hWnd == 0)
@@ -1139,7 +1139,7 @@ namespace Galdemex.Windows.DynamicUI
                 brush = CreateSolidBrush(color.R | color.G << 8 | color.B << 16);
                 SolidBrushes[color] = brush;
             }
-            amt(hWnd, -10, brush);
+            SetClassLongPtr(hWnd, -10, brush);
             var state = new ChildWindowState { handle = brush };
             EnumChildWindows(hWnd, state.ApplyToChild, 0);
         }
