@@ -16,9 +16,9 @@ namespace Galdemex.Windows.DynamicUI
         {
             internal void SendSearch(string text)
             {
-                // An index outside browse.art, including -1 when nothing is selected, falls back to
-                // search type 1 rather than throwing.
-                int searchType = browse.art.Count > columnCombo.SelectedIndex && columnCombo.SelectedIndex >= 0 ? browse.art[columnCombo.SelectedIndex].Item1 : 1;
+                // An index outside browse.SearchColumns, including -1 when nothing is selected,
+                // falls back to search type 1 rather than throwing.
+                int searchType = browse.SearchColumns.Count > columnCombo.SelectedIndex && columnCombo.SelectedIndex >= 0 ? browse.SearchColumns[columnCombo.SelectedIndex].Item1 : 1;
                 // A missing selection, or an item whose Tag is not a string, uses the default mode
                 // from a.dq.bon().
                 string searchMode = (operatorCombo.SelectedItem as ComboBoxItem)?.Tag as string ?? a.dq.bon();
@@ -30,7 +30,7 @@ namespace Galdemex.Windows.DynamicUI
                 };
                 // When actionListener is null the search is dropped silently; no handler means
                 // nothing is sent.
-                browse.asa.actionListener?.OnBrowseAction(browse.arx, a.dq.bym(), parameters);
+                browse.Generator.actionListener?.OnBrowseAction(browse.Model, a.dq.bym(), parameters);
             }
 
             internal void OnSearchTextChanged(object sender, TextChangedEventArgs e)
@@ -71,26 +71,27 @@ namespace Galdemex.Windows.DynamicUI
                     { a.dq.byf(), value },
                     { a.dq.byg(), text }
                 };
-                owner.asa.actionListener?.OnBrowseAction(owner.arx, action.Item2, parameters);
+                owner.Generator.actionListener?.OnBrowseAction(owner.Model, action.Item2, parameters);
             }
 
             internal void OnActionButtonKeyDown(object sender, KeyEventArgs e)
             {
-                // Up tries, in order: the last selectable item, then arz with its text selected,
-                // then MoveFocusBeforeContainer; each step returns so only one target gets focus.
+                // Up tries, in order: the last selectable item, then SearchText with its text
+                // selected, then MoveFocusBeforeContainer; each step returns so only one target
+                // gets focus.
                 if (e.Key == Key.Up)
                 {
                     e.Handled = true;
-                    if (owner.arx.EnableSelecting && owner.asb.Items.Count > 0)
+                    if (owner.Model.EnableSelecting && owner.ResultGrid.Items.Count > 0)
                     {
-                        owner.FocusRow(owner.asb.Items.Count - 1);
+                        owner.FocusRow(owner.ResultGrid.Items.Count - 1);
                         return;
                     }
 
-                    if (owner.arz != null)
+                    if (owner.SearchText != null)
                     {
-                        owner.arz.Focus();
-                        owner.arz.SelectAll();
+                        owner.SearchText.Focus();
+                        owner.SearchText.SelectAll();
                         return;
                     }
 
@@ -111,13 +112,13 @@ namespace Galdemex.Windows.DynamicUI
                 // is found; at either end the key is left for default handling.
                 if (e.Key == Key.Left)
                 {
-                    // IndexOf returns -1 for a button not in asq, so Left does nothing and Right
-                    // starts from the first button.
-                    for (int i = owner.asq.IndexOf(actionButton) - 1; i >= 0; i--)
+                    // IndexOf returns -1 for a button not in ActionButtons, so Left does nothing
+                    // and Right starts from the first button.
+                    for (int i = owner.ActionButtons.IndexOf(actionButton) - 1; i >= 0; i--)
                     {
-                        if (owner.asq[i].IsEnabled)
+                        if (owner.ActionButtons[i].IsEnabled)
                         {
-                            owner.asq[i].Focus();
+                            owner.ActionButtons[i].Focus();
                             e.Handled = true;
                             return;
                         }
@@ -127,11 +128,11 @@ namespace Galdemex.Windows.DynamicUI
 
                 if (e.Key == Key.Right)
                 {
-                    for (int i = owner.asq.IndexOf(actionButton) + 1; i < owner.asq.Count; i++)
+                    for (int i = owner.ActionButtons.IndexOf(actionButton) + 1; i < owner.ActionButtons.Count; i++)
                     {
-                        if (owner.asq[i].IsEnabled)
+                        if (owner.ActionButtons[i].IsEnabled)
                         {
-                            owner.asq[i].Focus();
+                            owner.ActionButtons[i].Focus();
                             e.Handled = true;
                             return;
                         }

@@ -20,17 +20,17 @@ namespace Galdemex.Windows.DynamicUI
         {
             internal System.Windows.Controls.Button GetFirstEnabledButton()
             {
-                System.Windows.Controls.Button button = arp.FirstOrDefault(StaticHandlers.Instance.IsButtonEnabled);
+                System.Windows.Controls.Button button = PageButtons.FirstOrDefault(StaticHandlers.Instance.IsButtonEnabled);
                 if (button == null)
                 {
-                    button = arq != null && arq.IsEnabled ? arq : null;
+                    button = PreviousPageButton != null && PreviousPageButton.IsEnabled ? PreviousPageButton : null;
                     if (button == null)
                     {
-                        if (arr == null || !arr.IsEnabled)
+                        if (NextPageButton == null || !NextPageButton.IsEnabled)
                         {
                             return null;
                         }
-                        button = arr;
+                        button = NextPageButton;
                     }
                 }
                 return button;
@@ -41,7 +41,7 @@ namespace Galdemex.Windows.DynamicUI
                 if (element.MoveFocus(new TraversalRequest(FocusNavigationDirection.Down)))
                 {
                     DependencyObject focused = Keyboard.FocusedElement as DependencyObject;
-                    if (focused != null && !IsDescendantOf(focused, ars))
+                    if (focused != null && !IsDescendantOf(focused, Container))
                     {
                         return;
                     }
@@ -50,7 +50,7 @@ namespace Galdemex.Windows.DynamicUI
                 {
                     element.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
                     DependencyObject current = Keyboard.FocusedElement as DependencyObject;
-                    if (current == null || !IsDescendantOf(current, ars))
+                    if (current == null || !IsDescendantOf(current, Container))
                     {
                         break;
                     }
@@ -62,7 +62,7 @@ namespace Galdemex.Windows.DynamicUI
                 if (element.MoveFocus(new TraversalRequest(FocusNavigationDirection.Up)))
                 {
                     DependencyObject focused = Keyboard.FocusedElement as DependencyObject;
-                    if (focused != null && !IsDescendantOf(focused, ars))
+                    if (focused != null && !IsDescendantOf(focused, Container))
                     {
                         return;
                     }
@@ -71,7 +71,7 @@ namespace Galdemex.Windows.DynamicUI
                 {
                     element.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
                     DependencyObject current = Keyboard.FocusedElement as DependencyObject;
-                    if (current == null || !IsDescendantOf(current, ars))
+                    if (current == null || !IsDescendantOf(current, Container))
                     {
                         break;
                     }
@@ -80,7 +80,7 @@ namespace Galdemex.Windows.DynamicUI
 
             internal bool IsFilterColumn((int, BrowseColumn) column)
             {
-                return column.Item1 == arx.FilterColumn;
+                return column.Item1 == Model.FilterColumn;
             }
 
             internal void ApplyRowStyle(DataGridRow row)
@@ -92,35 +92,35 @@ namespace Galdemex.Windows.DynamicUI
                 {
                     return;
                 }
-                // Selection state is kept as item indexes in asc and asd, not as references, so
-                // the row's position in the grid's Items is what links it to that state; an item
-                // that is not in Items leaves the row's style unchanged.
-                int index = asb.Items.IndexOf(browseRow);
+                // Selection state is kept as item indexes in SelectedRows and FocusedRow, not as
+                // references, so the row's position in the grid's Items is what links it to that
+                // state; an item that is not in Items leaves the row's style unchanged.
+                int index = ResultGrid.Items.IndexOf(browseRow);
                 if (index < 0)
                 {
                     return;
                 }
-                bool selected = arx.EnableSelecting && asc.Contains(index);
-                bool focused = arx.EnableSelecting && index == asd && asb.IsKeyboardFocusWithin;
+                bool selected = Model.EnableSelecting && SelectedRows.Contains(index);
+                bool focused = Model.EnableSelecting && index == FocusedRow && ResultGrid.IsKeyboardFocusWithin;
                 Brush background;
                 Color baseColor;
-                // ase is the index of the value that carries a row color; a negative index, a
-                // short Values list or an empty value falls back to the alternating even/odd
-                // background.
-                if (ase >= 0 && browseRow.Values != null && ase < browseRow.Values.Count && !string.IsNullOrEmpty(browseRow.Values[ase]))
+                // RowColorIndex is the index of the value that carries a row color; a negative
+                // index, a short Values list or an empty value falls back to the alternating
+                // even/odd background.
+                if (RowColorIndex >= 0 && browseRow.Values != null && RowColorIndex < browseRow.Values.Count && !string.IsNullOrEmpty(browseRow.Values[RowColorIndex]))
                 {
                     try
                     {
-                        string colorText = browseRow.Values[ase];
+                        string colorText = browseRow.Values[RowColorIndex];
                         // The prefix from baj is prepended only when the text does not already
                         // start with it, so a value that already carries the prefix is parsed as
                         // it stands and does not get a doubled prefix.
                         Color rowColor = (Color)ColorConverter.ConvertFromString(colorText.StartsWith(a.dq.baj()) ? colorText : a.dq.baj() + colorText);
-                        // When asf is set, the row color is blended at 0.3 into the surface
+                        // When IsDark is set, the row color is blended at 0.3 into the surface
                         // background rather than painted at full strength.
-                        if (asf)
+                        if (IsDark)
                         {
-                            baseColor = AppTheme.BlendARGB(AppTheme.ColorsGen.SurfaceBackground(true, asg), rowColor, 0.3f);
+                            baseColor = AppTheme.BlendARGB(AppTheme.ColorsGen.SurfaceBackground(true, AccentColor), rowColor, 0.3f);
                         }
                         else
                         {
@@ -130,31 +130,31 @@ namespace Galdemex.Windows.DynamicUI
                     }
                     catch
                     {
-                        baseColor = index % 2 == 0 ? AppTheme.ColorsGen.TableBackground(asf) : AppTheme.ColorsGen.TableRowAlt(asf);
-                        background = index % 2 == 0 ? ash : asi;
+                        baseColor = index % 2 == 0 ? AppTheme.ColorsGen.TableBackground(IsDark) : AppTheme.ColorsGen.TableRowAlt(IsDark);
+                        background = index % 2 == 0 ? RowBackground : AlternateRowBackground;
                     }
                 }
                 else
                 {
-                    baseColor = index % 2 == 0 ? AppTheme.ColorsGen.TableBackground(asf) : AppTheme.ColorsGen.TableRowAlt(asf);
-                    background = index % 2 == 0 ? ash : asi;
+                    baseColor = index % 2 == 0 ? AppTheme.ColorsGen.TableBackground(IsDark) : AppTheme.ColorsGen.TableRowAlt(IsDark);
+                    background = index % 2 == 0 ? RowBackground : AlternateRowBackground;
                 }
                 // Precedence is selected-and-focused, then selected, then focused, then plain;
                 // each branch sets all five properties because containers are recycled and must
                 // not keep a style from an earlier row.
                 if (selected & focused)
                 {
-                    row.Background = asj;
-                    row.Foreground = ask;
-                    row.BorderBrush = asl;
+                    row.Background = SelectedFocusedRowBackground;
+                    row.Foreground = SelectedRowForeground;
+                    row.BorderBrush = FocusBorderBrush;
                     row.BorderThickness = new Thickness(2d);
                     row.FontWeight = FontWeights.Bold;
                     return;
                 }
                 if (selected)
                 {
-                    row.Background = asm;
-                    row.Foreground = ask;
+                    row.Background = SelectedRowBackground;
+                    row.Foreground = SelectedRowForeground;
                     row.BorderBrush = Brushes.Transparent;
                     row.BorderThickness = new Thickness(0d);
                     row.FontWeight = FontWeights.SemiBold;
@@ -164,16 +164,16 @@ namespace Galdemex.Windows.DynamicUI
                 {
                     // The focus color is derived from baseColor, so a focused but unselected row
                     // keeps a tint of its own row color or stripe.
-                    Color focusColor = AppTheme.ColorsGen.TableFocus(asf, asg, new Color?(baseColor));
+                    Color focusColor = AppTheme.ColorsGen.TableFocus(IsDark, AccentColor, new Color?(baseColor));
                     row.Background = new SolidColorBrush(focusColor);
-                    row.Foreground = asn;
-                    row.BorderBrush = asl;
+                    row.Foreground = RowForeground;
+                    row.BorderBrush = FocusBorderBrush;
                     row.BorderThickness = new Thickness(2d);
                     row.FontWeight = FontWeights.Normal;
                     return;
                 }
                 row.Background = background;
-                row.Foreground = asn;
+                row.Foreground = RowForeground;
                 row.BorderBrush = Brushes.Transparent;
                 row.BorderThickness = new Thickness(0d);
                 row.FontWeight = FontWeights.Normal;
@@ -184,10 +184,10 @@ namespace Galdemex.Windows.DynamicUI
                 // ContainerFromItem returns null for rows that have not been generated (for
                 // example, virtualized off-screen rows); those rows are styled by OnLoadingRow
                 // when they are created.
-                for (int i = 0; i < asb.Items.Count; i++)
+                for (int i = 0; i < ResultGrid.Items.Count; i++)
                 {
-                    object item = asb.Items[i];
-                    DataGridRow row = asb.ItemContainerGenerator.ContainerFromItem(item) as DataGridRow;
+                    object item = ResultGrid.Items[i];
+                    DataGridRow row = ResultGrid.ItemContainerGenerator.ContainerFromItem(item) as DataGridRow;
                     if (row != null)
                     {
                         ApplyRowStyle(row);
@@ -197,9 +197,9 @@ namespace Galdemex.Windows.DynamicUI
 
             internal void UpdateSelectButton()
             {
-                if (aso != null)
+                if (SelectButton != null)
                 {
-                    aso.IsEnabled = arx.EnableSelecting && asc.Count > 0;
+                    SelectButton.IsEnabled = Model.EnableSelecting && SelectedRows.Count > 0;
                 }
             }
 
@@ -210,21 +210,21 @@ namespace Galdemex.Windows.DynamicUI
 
             internal string GetSelectedKeys()
             {
-                if (!arx.EnableSelecting)
+                if (!Model.EnableSelecting)
                 {
                     return a.dq.bac();
                 }
-                if (arx.MultiSelect)
+                if (Model.MultiSelect)
                 {
                     List<string> keys = new List<string>();
                     // Keys are sent in ascending row order, not in the order the rows were
-                    // clicked; indexes outside arx.Rows and rows without values are skipped, so
+                    // clicked; indexes outside Model.Rows and rows without values are skipped, so
                     // the key list can be shorter than the index list.
-                    foreach (int index in asc.OrderBy(StaticHandlers.Instance.SelectIndex))
+                    foreach (int index in SelectedRows.OrderBy(StaticHandlers.Instance.SelectIndex))
                     {
-                        if (index >= 0 && index < arx.Rows.Count)
+                        if (index >= 0 && index < Model.Rows.Count)
                         {
-                            BrowseRow row = arx.Rows[index];
+                            BrowseRow row = Model.Rows[index];
                             if (row.Values != null && row.Values.Count > 0)
                             {
                                 // The first value of a row is used as its key.
@@ -234,12 +234,12 @@ namespace Galdemex.Windows.DynamicUI
                     }
                     return string.Join(a.dq.bye(), keys);
                 }
-                if (asc.Count > 0)
+                if (SelectedRows.Count > 0)
                 {
-                    int selectedIndex = asc.First();
-                    if (selectedIndex >= 0 && selectedIndex < arx.Rows.Count)
+                    int selectedIndex = SelectedRows.First();
+                    if (selectedIndex >= 0 && selectedIndex < Model.Rows.Count)
                     {
-                        BrowseRow selectedRow = arx.Rows[selectedIndex];
+                        BrowseRow selectedRow = Model.Rows[selectedIndex];
                         if (selectedRow.Values != null && selectedRow.Values.Count > 0)
                         {
                             return selectedRow.Values[0];
@@ -251,28 +251,28 @@ namespace Galdemex.Windows.DynamicUI
 
             internal string GetSelectedIndexes()
             {
-                if (!arx.EnableSelecting)
+                if (!Model.EnableSelecting)
                 {
                     return a.dq.bac();
                 }
-                if (arx.MultiSelect)
+                if (Model.MultiSelect)
                 {
                     // Sorted for the same reason as the keys, so the Nth index lines up with the
                     // Nth key when no row was skipped.
-                    IEnumerable<string> indexes = asc.OrderBy(StaticHandlers.Instance.SelectValue).Select(StaticHandlers.Instance.IndexToString);
+                    IEnumerable<string> indexes = SelectedRows.OrderBy(StaticHandlers.Instance.SelectValue).Select(StaticHandlers.Instance.IndexToString);
                     return string.Join(a.dq.bye(), indexes);
                 }
-                if (asc.Count > 0)
+                if (SelectedRows.Count > 0)
                 {
-                    return asc.First().ToString();
+                    return SelectedRows.First().ToString();
                 }
                 // In single-select mode with nothing selected, the focused row stands in for the
                 // selection; -1 means no row is focused and gives the bac value.
-                if (asd < 0)
+                if (FocusedRow < 0)
                 {
                     return a.dq.bac();
                 }
-                return asd.ToString();
+                return FocusedRow.ToString();
             }
 
             internal void InvokeSelect()
@@ -286,38 +286,38 @@ namespace Galdemex.Windows.DynamicUI
                     keys = indexes;
                 }
                 Dictionary<string, string> parameters = new Dictionary<string, string> { { a.dq.byf(), indexes }, { a.dq.byg(), keys } };
-                asa.actionListener?.OnBrowseAction(arx, a.dq.bps(), parameters);
+                Generator.actionListener?.OnBrowseAction(Model, a.dq.bps(), parameters);
             }
 
             internal void FocusRow(int index)
             {
-                if (!arx.EnableSelecting)
+                if (!Model.EnableSelecting)
                 {
                     return;
                 }
-                if (index < 0 || index >= asb.Items.Count)
+                if (index < 0 || index >= ResultGrid.Items.Count)
                 {
                     return;
                 }
-                asd = index;
+                FocusedRow = index;
                 // In single-select mode an existing selection follows the focus; an empty
                 // selection stays empty, so moving the focus alone does not select a row.
-                if (arx.EnableSelecting && !arx.MultiSelect && asc.Count > 0)
+                if (Model.EnableSelecting && !Model.MultiSelect && SelectedRows.Count > 0)
                 {
-                    asc.Clear();
-                    asc.Add(index);
+                    SelectedRows.Clear();
+                    SelectedRows.Add(index);
                 }
-                object item = asb.Items[index];
-                asb.CurrentItem = item;
-                asb.ScrollIntoView(item);
-                if (asb.Columns.Count > 0)
+                object item = ResultGrid.Items[index];
+                ResultGrid.CurrentItem = item;
+                ResultGrid.ScrollIntoView(item);
+                if (ResultGrid.Columns.Count > 0)
                 {
-                    asb.CurrentCell = new DataGridCellInfo(item, asb.Columns[0]);
+                    ResultGrid.CurrentCell = new DataGridCellInfo(item, ResultGrid.Columns[0]);
                 }
                 // Focusing the grid first and then the row container lets the keyboard focus land
                 // on the row when it is already generated; otherwise the grid keeps the focus.
-                asb.Focus();
-                DataGridRow row = asb.ItemContainerGenerator.ContainerFromItem(item) as DataGridRow;
+                ResultGrid.Focus();
+                DataGridRow row = ResultGrid.ItemContainerGenerator.ContainerFromItem(item) as DataGridRow;
                 if (row != null)
                 {
                     row.Focus();
@@ -328,7 +328,7 @@ namespace Galdemex.Windows.DynamicUI
 
             internal void OnGridPreviewMouseDown(object sender, MouseButtonEventArgs e)
             {
-                if (!arx.EnableSelecting)
+                if (!Model.EnableSelecting)
                 {
                     DependencyObject source = e.OriginalSource as DependencyObject;
                     // When selecting is off, a click on a row is swallowed so the grid cannot
@@ -359,7 +359,7 @@ namespace Galdemex.Windows.DynamicUI
                 {
                     return;
                 }
-                int index = asb.Items.IndexOf(browseRow);
+                int index = ResultGrid.Items.IndexOf(browseRow);
                 if (index < 0)
                 {
                     return;
@@ -367,25 +367,25 @@ namespace Galdemex.Windows.DynamicUI
                 // In multi-select mode a double click does not toggle the row, so the two clicks
                 // of a double click do not undo each other.
                 bool isDoubleClick = e.ClickCount >= 2;
-                asd = index;
-                if (arx.MultiSelect)
+                FocusedRow = index;
+                if (Model.MultiSelect)
                 {
                     if (!isDoubleClick)
                     {
-                        if (asc.Contains(index))
+                        if (SelectedRows.Contains(index))
                         {
-                            asc.Remove(index);
+                            SelectedRows.Remove(index);
                         }
                         else
                         {
-                            asc.Add(index);
+                            SelectedRows.Add(index);
                         }
                     }
                 }
                 else
                 {
-                    asc.Clear();
-                    asc.Add(index);
+                    SelectedRows.Clear();
+                    SelectedRows.Add(index);
                     // In single-select mode a double click selects the row and invokes select at
                     // once.
                     if (isDoubleClick)
@@ -395,29 +395,29 @@ namespace Galdemex.Windows.DynamicUI
                         return;
                     }
                 }
-                object item = asb.Items[index];
-                asb.CurrentItem = item;
-                if (asb.Columns.Count > 0)
+                object item = ResultGrid.Items[index];
+                ResultGrid.CurrentItem = item;
+                if (ResultGrid.Columns.Count > 0)
                 {
-                    asb.CurrentCell = new DataGridCellInfo(item, asb.Columns[0]);
+                    ResultGrid.CurrentCell = new DataGridCellInfo(item, ResultGrid.Columns[0]);
                 }
                 row.Focus();
                 UpdateSelectButton();
                 RefreshRowStyles();
                 // Marking the click handled stops the DataGrid's own selection logic; the
-                // selection is kept only in asc.
+                // selection is kept only in SelectedRows.
                 e.Handled = true;
             }
 
             internal void OnGridSelectionChanged(object sender, SelectionChangedEventArgs e)
             {
-                if (!arx.EnableSelecting)
+                if (!Model.EnableSelecting)
                 {
                     // This is a second guard besides the mouse handler, undoing selection that
                     // comes in another way, such as by keyboard.
-                    if (asb.SelectedItems.Count > 0 || asb.SelectedIndex >= 0)
+                    if (ResultGrid.SelectedItems.Count > 0 || ResultGrid.SelectedIndex >= 0)
                     {
-                        asb.UnselectAll();
+                        ResultGrid.UnselectAll();
                     }
                 }
             }
@@ -430,29 +430,30 @@ namespace Galdemex.Windows.DynamicUI
             internal void OnSorting(object sender, DataGridSortingEventArgs e)
             {
                 // Sorting is done by the service: the local sort is suppressed and the source
-                // column number from art, not the grid column position, is sent.
+                // column number from SearchColumns, not the grid column position, is sent.
                 e.Handled = true;
-                int columnIndex = asb.Columns.IndexOf(e.Column);
-                if (columnIndex >= 0 && columnIndex < art.Count)
+                int columnIndex = ResultGrid.Columns.IndexOf(e.Column);
+                if (columnIndex >= 0 && columnIndex < SearchColumns.Count)
                 {
-                    int sourceColumn = art[columnIndex].Item1;
+                    int sourceColumn = SearchColumns[columnIndex].Item1;
                     Dictionary<string, string> parameters = new Dictionary<string, string> { { a.dq.byh(), sourceColumn.ToString() } };
-                    asa.actionListener?.OnBrowseAction(arx, a.dq.byi(), parameters);
+                    Generator.actionListener?.OnBrowseAction(Model, a.dq.byi(), parameters);
                 }
             }
 
             internal void ResetSelection()
             {
-                asc.Clear();
-                asd = -1;
-                // In a grid with no rows, or with selecting disabled, asd stays -1; otherwise the
-                // first row is focused and is selected only when SelectFirstRow is set.
-                if (arx.EnableSelecting && arx.Rows.Count > 0)
+                SelectedRows.Clear();
+                FocusedRow = -1;
+                // In a grid with no rows, or with selecting disabled, FocusedRow stays -1;
+                // otherwise the first row is focused and is selected only when SelectFirstRow is
+                // set.
+                if (Model.EnableSelecting && Model.Rows.Count > 0)
                 {
-                    asd = 0;
-                    if (arx.SelectFirstRow)
+                    FocusedRow = 0;
+                    if (Model.SelectFirstRow)
                     {
-                        asc.Add(0);
+                        SelectedRows.Add(0);
                     }
                 }
                 UpdateSelectButton();
@@ -468,9 +469,9 @@ namespace Galdemex.Windows.DynamicUI
             {
                 // Reacts only when the focus lands on the container itself, not when it reaches a
                 // child, and moves it onto the remembered row.
-                if (arx.EnableSelecting && e.OriginalSource == ars && asb.Items.Count > 0)
+                if (Model.EnableSelecting && e.OriginalSource == Container && ResultGrid.Items.Count > 0)
                 {
-                    int index = asd >= 0 ? asd : 0;
+                    int index = FocusedRow >= 0 ? FocusedRow : 0;
                     FocusRow(index);
                     e.Handled = true;
                 }
@@ -478,9 +479,9 @@ namespace Galdemex.Windows.DynamicUI
 
             internal void OnGridGotFocus(object sender, RoutedEventArgs e)
             {
-                if (arx.EnableSelecting && e.OriginalSource == asb && asb.Items.Count > 0)
+                if (Model.EnableSelecting && e.OriginalSource == ResultGrid && ResultGrid.Items.Count > 0)
                 {
-                    int index = asd >= 0 ? asd : 0;
+                    int index = FocusedRow >= 0 ? FocusedRow : 0;
                     FocusRow(index);
                     e.Handled = true;
                 }
@@ -489,11 +490,11 @@ namespace Galdemex.Windows.DynamicUI
             internal void OnGridLoaded(object sender, RoutedEventArgs e)
             {
                 ResetSelection();
-                if (arx.EnableSelecting && asb.Items.Count > 0)
+                if (Model.EnableSelecting && ResultGrid.Items.Count > 0)
                 {
                     // Deferred to Loaded priority so the row containers exist before FocusRow
                     // tries to focus them.
-                    asb.Dispatcher.BeginInvoke(new Action(FocusFirstRow), DispatcherPriority.Loaded);
+                    ResultGrid.Dispatcher.BeginInvoke(new Action(FocusFirstRow), DispatcherPriority.Loaded);
                 }
             }
 
@@ -507,13 +508,13 @@ namespace Galdemex.Windows.DynamicUI
                 if (e.Key == Key.Enter)
                 {
                     e.Handled = true;
-                    asp?.Invoke(arz.Text);
+                    ApplySearch?.Invoke(SearchText.Text);
                     return;
                 }
                 if (e.Key == Key.Down)
                 {
                     e.Handled = true;
-                    if (arx.EnableSelecting && asb.Items.Count > 0)
+                    if (Model.EnableSelecting && ResultGrid.Items.Count > 0)
                     {
                         FocusRow(0);
                         return;
@@ -524,23 +525,23 @@ namespace Galdemex.Windows.DynamicUI
                         button.Focus();
                         return;
                     }
-                    MoveFocusAfterContainer(arz);
+                    MoveFocusAfterContainer(SearchText);
                     return;
                 }
                 if (e.Key == Key.Up)
                 {
                     e.Handled = true;
-                    MoveFocusBeforeContainer(arz);
+                    MoveFocusBeforeContainer(SearchText);
                     return;
                 }
                 if (e.Key == Key.Left)
                 {
                     // Left leaves the search box only when the caret cannot move further left or
                     // all text is selected.
-                    if ((arz.SelectionLength == arz.Text.Length || arz.CaretIndex == 0 || string.IsNullOrEmpty(arz.Text)) && aru != null)
+                    if ((SearchText.SelectionLength == SearchText.Text.Length || SearchText.CaretIndex == 0 || string.IsNullOrEmpty(SearchText.Text)) && OperatorSelector != null)
                     {
                         e.Handled = true;
-                        aru.Focus();
+                        OperatorSelector.Focus();
                         return;
                     }
                 }
@@ -548,7 +549,7 @@ namespace Galdemex.Windows.DynamicUI
                 {
                     // Right leaves the search box under the mirror condition, at the end of the
                     // text.
-                    if (arz.SelectionLength == arz.Text.Length || arz.CaretIndex >= arz.Text.Length || string.IsNullOrEmpty(arz.Text))
+                    if (SearchText.SelectionLength == SearchText.Text.Length || SearchText.CaretIndex >= SearchText.Text.Length || string.IsNullOrEmpty(SearchText.Text))
                     {
                         e.Handled = true;
                         System.Windows.Controls.Button button = GetFirstEnabledButton();
@@ -557,7 +558,7 @@ namespace Galdemex.Windows.DynamicUI
                             button.Focus();
                             return;
                         }
-                        MoveFocusAfterContainer(arz);
+                        MoveFocusAfterContainer(SearchText);
                     }
                 }
             }
@@ -566,26 +567,26 @@ namespace Galdemex.Windows.DynamicUI
             {
                 if (limited)
                 {
-                    ars.MaxHeight = asr;
-                    asb.MaxHeight = ass;
+                    Container.MaxHeight = LimitedContainerHeight;
+                    ResultGrid.MaxHeight = LimitedGridHeight;
                     return;
                 }
-                ars.MaxHeight = double.PositiveInfinity;
-                asb.MaxHeight = double.PositiveInfinity;
+                Container.MaxHeight = double.PositiveInfinity;
+                ResultGrid.MaxHeight = double.PositiveInfinity;
             }
 
             internal void OnGridTextInput(object sender, TextCompositionEventArgs e)
             {
-                if (arz != null && !string.IsNullOrEmpty(e.Text))
+                if (SearchText != null && !string.IsNullOrEmpty(e.Text))
                 {
                     char first = e.Text[0];
                     // Typing a printable character in the grid moves it into the search box and
                     // replaces the box's text; space is excluded because it toggles selection.
                     if (!char.IsControl(first) && first != ' ')
                     {
-                        arz.Focus();
-                        arz.Text = e.Text;
-                        arz.CaretIndex = arz.Text.Length;
+                        SearchText.Focus();
+                        SearchText.Text = e.Text;
+                        SearchText.CaretIndex = SearchText.Text.Length;
                         e.Handled = true;
                     }
                 }
@@ -596,7 +597,7 @@ namespace Galdemex.Windows.DynamicUI
                 if (e.Key == Key.Down)
                 {
                     e.Handled = true;
-                    if (asb.Items.Count > 0)
+                    if (ResultGrid.Items.Count > 0)
                     {
                         FocusRow(0);
                         return;
@@ -605,7 +606,7 @@ namespace Galdemex.Windows.DynamicUI
                 else if (e.Key == Key.Up)
                 {
                     e.Handled = true;
-                    arz.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
+                    SearchText.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
                 }
             }
 
@@ -614,7 +615,7 @@ namespace Galdemex.Windows.DynamicUI
                 if (e.Key == Key.Enter)
                 {
                     e.Handled = true;
-                    if (arx.EnableSelecting && asc.Count > 0)
+                    if (Model.EnableSelecting && SelectedRows.Count > 0)
                     {
                         InvokeSelect();
                         return;
@@ -622,27 +623,27 @@ namespace Galdemex.Windows.DynamicUI
                 }
                 else if (e.Key == Key.Space || e.Key == Key.Multiply)
                 {
-                    if (arx.EnableSelecting)
+                    if (Model.EnableSelecting)
                     {
                         e.Handled = true;
                         // With no focused row, Space acts on row 0.
-                        int index = asd >= 0 ? asd : 0;
-                        if (index >= 0 && index < asb.Items.Count)
+                        int index = FocusedRow >= 0 ? FocusedRow : 0;
+                        if (index >= 0 && index < ResultGrid.Items.Count)
                         {
-                            if (arx.MultiSelect)
+                            if (Model.MultiSelect)
                             {
-                                if (asc.Contains(index))
+                                if (SelectedRows.Contains(index))
                                 {
-                                    asc.Remove(index);
+                                    SelectedRows.Remove(index);
                                 }
                                 else
                                 {
-                                    asc.Add(index);
+                                    SelectedRows.Add(index);
                                 }
                                 // In multi-select mode Space toggles the row and moves down a row,
                                 // so holding Space marks a run of rows; on the last row only the
                                 // styles are refreshed.
-                                if (index < asb.Items.Count - 1)
+                                if (index < ResultGrid.Items.Count - 1)
                                 {
                                     FocusRow(index + 1);
                                 }
@@ -654,14 +655,14 @@ namespace Galdemex.Windows.DynamicUI
                             else
                             {
                                 // In single-select mode Space toggles the focused row on or off.
-                                if (asc.Contains(index))
+                                if (SelectedRows.Contains(index))
                                 {
-                                    asc.Clear();
+                                    SelectedRows.Clear();
                                 }
                                 else
                                 {
-                                    asc.Clear();
-                                    asc.Add(index);
+                                    SelectedRows.Clear();
+                                    SelectedRows.Add(index);
                                 }
                                 RefreshRowStyles();
                             }
@@ -672,42 +673,42 @@ namespace Galdemex.Windows.DynamicUI
                 }
                 else if (e.Key == Key.Delete)
                 {
-                    if (arx.ButtonDelete)
+                    if (Model.ButtonDelete)
                     {
                         e.Handled = true;
                         string keys = GetSelectedKeys();
                         string indexes = GetSelectedIndexes();
                         Dictionary<string, string> parameters = new Dictionary<string, string> { { a.dq.byf(), indexes }, { a.dq.byg(), keys } };
-                        asa.actionListener?.OnBrowseAction(arx, a.dq.bpx(), parameters);
+                        Generator.actionListener?.OnBrowseAction(Model, a.dq.bpx(), parameters);
                         return;
                     }
                 }
                 else if (e.Key == Key.Escape)
                 {
-                    if (arx.ButtonCancel)
+                    if (Model.ButtonCancel)
                     {
                         e.Handled = true;
-                        asa.actionListener?.OnBrowseAction(arx, a.dq.bpz(), new Dictionary<string, string>());
+                        Generator.actionListener?.OnBrowseAction(Model, a.dq.bpz(), new Dictionary<string, string>());
                         return;
                     }
                 }
                 else if (e.Key == Key.Left)
                 {
-                    if (arx.NavPrev)
+                    if (Model.NavPrev)
                     {
                         e.Handled = true;
                         string keys = GetSelectedKeys();
-                        asa.actionListener?.OnBrowseAction(arx, a.dq.bpq(), new Dictionary<string, string> { { a.dq.byg(), keys } });
+                        Generator.actionListener?.OnBrowseAction(Model, a.dq.bpq(), new Dictionary<string, string> { { a.dq.byg(), keys } });
                         return;
                     }
                 }
                 else if (e.Key == Key.Right)
                 {
-                    if (arx.NavNext)
+                    if (Model.NavNext)
                     {
                         e.Handled = true;
                         string keys = GetSelectedKeys();
-                        asa.actionListener?.OnBrowseAction(arx, a.dq.bqb(), new Dictionary<string, string> { { a.dq.byg(), keys } });
+                        Generator.actionListener?.OnBrowseAction(Model, a.dq.bqb(), new Dictionary<string, string> { { a.dq.byg(), keys } });
                         return;
                     }
                 }
@@ -715,28 +716,28 @@ namespace Galdemex.Windows.DynamicUI
                 {
                     // PageUp and PageDown scroll the view only while selecting is off; otherwise
                     // the DataGrid handles them.
-                    if (!arx.EnableSelecting)
+                    if (!Model.EnableSelecting)
                     {
                         e.Handled = true;
-                        GetVisualChild<ScrollViewer>(asb)?.PageDown();
+                        GetVisualChild<ScrollViewer>(ResultGrid)?.PageDown();
                         return;
                     }
                 }
                 else if (e.Key == Key.PageUp)
                 {
-                    if (!arx.EnableSelecting)
+                    if (!Model.EnableSelecting)
                     {
                         e.Handled = true;
-                        GetVisualChild<ScrollViewer>(asb)?.PageUp();
+                        GetVisualChild<ScrollViewer>(ResultGrid)?.PageUp();
                         return;
                     }
                 }
                 else if (e.Key == Key.Down)
                 {
                     e.Handled = true;
-                    if (!arx.EnableSelecting)
+                    if (!Model.EnableSelecting)
                     {
-                        ScrollViewer scrollViewer = GetVisualChild<ScrollViewer>(asb);
+                        ScrollViewer scrollViewer = GetVisualChild<ScrollViewer>(ResultGrid);
                         // With selecting off, Down scrolls until the bottom of the list and then
                         // moves focus to the buttons or past the container.
                         if (scrollViewer != null && scrollViewer.VerticalOffset < scrollViewer.ScrollableHeight)
@@ -750,10 +751,10 @@ namespace Galdemex.Windows.DynamicUI
                             button.Focus();
                             return;
                         }
-                        MoveFocusAfterContainer(asb);
+                        MoveFocusAfterContainer(ResultGrid);
                         return;
                     }
-                    if (asb.Items.Count == 0)
+                    if (ResultGrid.Items.Count == 0)
                     {
                         System.Windows.Controls.Button button = GetFirstEnabledButton();
                         if (button != null)
@@ -761,11 +762,11 @@ namespace Galdemex.Windows.DynamicUI
                             button.Focus();
                             return;
                         }
-                        MoveFocusAfterContainer(asb);
+                        MoveFocusAfterContainer(ResultGrid);
                         return;
                     }
-                    int index = asd >= 0 ? asd : 0;
-                    if (index < asb.Items.Count - 1)
+                    int index = FocusedRow >= 0 ? FocusedRow : 0;
+                    if (index < ResultGrid.Items.Count - 1)
                     {
                         FocusRow(index + 1);
                         return;
@@ -776,54 +777,54 @@ namespace Galdemex.Windows.DynamicUI
                         nextButton.Focus();
                         return;
                     }
-                    MoveFocusAfterContainer(asb);
+                    MoveFocusAfterContainer(ResultGrid);
                 }
                 else if (e.Key == Key.Up)
                 {
                     e.Handled = true;
-                    if (!arx.EnableSelecting)
+                    if (!Model.EnableSelecting)
                     {
-                        ScrollViewer scrollViewer = GetVisualChild<ScrollViewer>(asb);
+                        ScrollViewer scrollViewer = GetVisualChild<ScrollViewer>(ResultGrid);
                         if (scrollViewer != null && scrollViewer.VerticalOffset > 0d)
                         {
                             scrollViewer.LineUp();
                             return;
                         }
-                        if (arz != null)
+                        if (SearchText != null)
                         {
-                            arz.Focus();
-                            arz.SelectAll();
+                            SearchText.Focus();
+                            SearchText.SelectAll();
                             return;
                         }
-                        MoveFocusBeforeContainer(asb);
+                        MoveFocusBeforeContainer(ResultGrid);
                         return;
                     }
-                    if (asb.Items.Count == 0)
+                    if (ResultGrid.Items.Count == 0)
                     {
-                        if (arz != null)
+                        if (SearchText != null)
                         {
-                            arz.Focus();
-                            arz.SelectAll();
+                            SearchText.Focus();
+                            SearchText.SelectAll();
                             return;
                         }
-                        MoveFocusBeforeContainer(asb);
+                        MoveFocusBeforeContainer(ResultGrid);
                         return;
                     }
                     // Up on the first row returns to the search box with its text selected, so
                     // typing replaces the filter.
-                    int index = asd >= 0 ? asd : 0;
+                    int index = FocusedRow >= 0 ? FocusedRow : 0;
                     if (index > 0)
                     {
                         FocusRow(index - 1);
                         return;
                     }
-                    if (arz != null)
+                    if (SearchText != null)
                     {
-                        arz.Focus();
-                        arz.SelectAll();
+                        SearchText.Focus();
+                        SearchText.SelectAll();
                         return;
                     }
-                    MoveFocusBeforeContainer(asb);
+                    MoveFocusBeforeContainer(ResultGrid);
                 }
             }
         }
@@ -841,9 +842,9 @@ namespace Galdemex.Windows.DynamicUI
 
             internal void OnColumnSelectionChanged()
             {
-                if (columnCombo.SelectedIndex >= 0 && columnCombo.SelectedIndex < browse.art.Count)
+                if (columnCombo.SelectedIndex >= 0 && columnCombo.SelectedIndex < browse.SearchColumns.Count)
                 {
-                    BrowseColumn column = browse.art[columnCombo.SelectedIndex].Item2;
+                    BrowseColumn column = browse.SearchColumns[columnCombo.SelectedIndex].Item2;
                     // A column with no DataType is treated as text.
                     bool isText = string.Equals(column.DataType, a.dq.bph(), StringComparison.OrdinalIgnoreCase) || string.IsNullOrEmpty(column.DataType);
                     applyColumnType?.Invoke(isText);
@@ -855,18 +856,18 @@ namespace Galdemex.Windows.DynamicUI
                 if (e.Key == Key.Right)
                 {
                     e.Handled = true;
-                    if (browse.aru != null)
+                    if (browse.OperatorSelector != null)
                     {
-                        browse.aru.Focus();
+                        browse.OperatorSelector.Focus();
                         return;
                     }
                 }
                 else if (e.Key == Key.Down)
                 {
                     e.Handled = true;
-                    if (browse.arv != null && browse.arv.Items.Count > 0)
+                    if (browse.Grid != null && browse.Grid.Items.Count > 0)
                     {
-                        browse.arw?.Invoke(0);
+                        browse.ShowPage?.Invoke(0);
                         return;
                     }
                     System.Windows.Controls.Button button = browse.GetFirstEnabledButton();
@@ -889,28 +890,28 @@ namespace Galdemex.Windows.DynamicUI
                 if (e.Key == Key.Left)
                 {
                     e.Handled = true;
-                    if (browse.ary != null)
+                    if (browse.ColumnSelector != null)
                     {
-                        browse.ary.Focus();
+                        browse.ColumnSelector.Focus();
                         return;
                     }
                 }
                 else if (e.Key == Key.Right)
                 {
                     e.Handled = true;
-                    if (browse.arz != null)
+                    if (browse.SearchText != null)
                     {
-                        browse.arz.Focus();
-                        browse.arz.SelectAll();
+                        browse.SearchText.Focus();
+                        browse.SearchText.SelectAll();
                         return;
                     }
                 }
                 else if (e.Key == Key.Down)
                 {
                     e.Handled = true;
-                    if (browse.arv != null && browse.arv.Items.Count > 0)
+                    if (browse.Grid != null && browse.Grid.Items.Count > 0)
                     {
-                        browse.arw?.Invoke(0);
+                        browse.ShowPage?.Invoke(0);
                         return;
                     }
                     System.Windows.Controls.Button button = browse.GetFirstEnabledButton();
@@ -937,12 +938,12 @@ namespace Galdemex.Windows.DynamicUI
                     ComboBoxItem item = navigation.CreateComboBoxItem(entry.Item2, entry.Item1);
                     operatorCombo.Items.Add(item);
                 }
-                // A filter operator saved on arx takes priority over the default for the column
+                // A filter operator saved on Model takes priority over the default for the column
                 // type; an operator that is not in the list falls back to the first item.
                 string selectedOperator = isText ? a.dq.bpd() : a.dq.bon();
-                if (browse.arx.FilterOperator != FilterOperators.Undefined)
+                if (browse.Model.FilterOperator != FilterOperators.Undefined)
                 {
-                    selectedOperator = browse.arx.FilterOperator.ToString();
+                    selectedOperator = browse.Model.FilterOperator.ToString();
                 }
                 int selectedIndex = -1;
                 for (int i = 0; i < operatorCombo.Items.Count; i++)

@@ -312,9 +312,9 @@ public partial class ViewGenerator
 
 		internal bool TakesFullTab(Control control)
 		{
-			// A control takes the full tab when IsFillControl accepts it, when it is a Browse, or when it is
-			// an HtmlControl docked to the bottom. Any other HtmlControl dock, or dock value 0,
-			// does not.
+			// A control takes the full tab when IsFillControl accepts it, when it is a Browse, or
+			// when it is an HtmlControl docked to the bottom. Any other HtmlControl dock, or dock
+			// value 0, does not.
 			if (!Generator.IsFillControl(control) && !(control is Browse))
 			{
 				HtmlControl html = control as HtmlControl;
@@ -865,66 +865,66 @@ public partial class ViewGenerator
 
 	private sealed partial class BrowseState
 	{
-		public List<System.Windows.Controls.Button> arp;
+		public List<System.Windows.Controls.Button> PageButtons;
 
-		public System.Windows.Controls.Button arq;
+		public System.Windows.Controls.Button PreviousPageButton;
 
-		public System.Windows.Controls.Button arr;
+		public System.Windows.Controls.Button NextPageButton;
 
-		public BrowseContainer ars;
+		public BrowseContainer Container;
 
-		public List<(int Idx, BrowseColumn Col)> art;
+		public List<(int Idx, BrowseColumn Col)> SearchColumns;
 
-		public System.Windows.Controls.ComboBox aru;
+		public System.Windows.Controls.ComboBox OperatorSelector;
 
-		public DataGrid arv;
+		public DataGrid Grid;
 
-		public Action<int> arw;
+		public Action<int> ShowPage;
 
-		public Browse arx;
+		public Browse Model;
 
-		public System.Windows.Controls.ComboBox ary;
+		public System.Windows.Controls.ComboBox ColumnSelector;
 
-		public System.Windows.Controls.TextBox arz;
+		public System.Windows.Controls.TextBox SearchText;
 
-		public ViewGenerator asa;
+		public ViewGenerator Generator;
 
-		public DataGrid asb;
+		public DataGrid ResultGrid;
 
-		public HashSet<int> asc;
+		public HashSet<int> SelectedRows;
 
-		public int asd;
+		public int FocusedRow;
 
-		public int ase;
+		public int RowColorIndex;
 
-		public bool asf;
+		public bool IsDark;
 
-		public Color asg;
+		public Color AccentColor;
 
-		public Brush ash;
+		public Brush RowBackground;
 
-		public Brush asi;
+		public Brush AlternateRowBackground;
 
-		public Brush asj;
+		public Brush SelectedFocusedRowBackground;
 
-		public Brush ask;
+		public Brush SelectedRowForeground;
 
-		public Brush asl;
+		public Brush FocusBorderBrush;
 
-		public Brush asm;
+		public Brush SelectedRowBackground;
 
-		public Brush asn;
+		public Brush RowForeground;
 
-		public System.Windows.Controls.Button aso;
+		public System.Windows.Controls.Button SelectButton;
 
-		public Action<string> asp;
+		public Action<string> ApplySearch;
 
-		public List<System.Windows.Controls.Button> asq;
+		public List<System.Windows.Controls.Button> ActionButtons;
 
-		public double asr;
+		public double LimitedContainerHeight;
 
-		public double ass;
+		public double LimitedGridHeight;
 
-		public Action ast;
+		public Action Reload;
 	}
 }
