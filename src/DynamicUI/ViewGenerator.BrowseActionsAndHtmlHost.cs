@@ -141,31 +141,31 @@ namespace Galdemex.Windows.DynamicUI
             }
         }
 
-        private sealed partial class dg
+        private sealed partial class HtmlHostState
         {
-            public IThemeContext atq;
-            public WebBrowser atr;
-            public HtmlControl ats;
-            public Border att;
-            public Window atu;
-            public ScrollChangedEventHandler atv;
-            public HashSet<ScrollViewer> atw;
-            public DispatcherTimer atx;
-            public DispatcherTimer aty;
-            public Color atz;
-            public string aua;
-            public bool aub;
-            public Action<double> auc;
-            public SizeChangedEventHandler aud;
-            public EventHandler aue;
-            public SizeChangedEventHandler auf;
-            public EventHandler aug;
+            public IThemeContext themeContext;
+            public WebBrowser browser;
+            public HtmlControl htmlControl;
+            public Border host;
+            public Window parentWindow;
+            public ScrollChangedEventHandler scrollChangedHandler;
+            public HashSet<ScrollViewer> hookedScrollers;
+            public DispatcherTimer settleTimer;
+            public DispatcherTimer revealTimer;
+            public Color backgroundColor;
+            public string backgroundColorText;
+            public bool skipPrimaryElement;
+            public Action<double> scaleChangedHandler;
+            public SizeChangedEventHandler sizeChangedHandler;
+            public EventHandler locationChangedHandler;
+            public SizeChangedEventHandler cachedSizeChangedHandler;
+            public EventHandler cachedLocationChangedHandler;
 
             internal double GetUiScale()
             {
                 // The theme's scale wins; the global scale is used only when there is no theme
                 // context.
-                return atq?.UiScale ?? ScaleManager.CurrentScale;
+                return themeContext?.UiScale ?? ScaleManager.CurrentScale;
             }
 
             internal nint GetInternalBrowserHwnd()
@@ -174,7 +174,7 @@ namespace Galdemex.Windows.DynamicUI
                 // as a zero handle.
                 try
                 {
-                    return atr.Handle;
+                    return browser.Handle;
                 }
                 catch
                 {
@@ -184,7 +184,7 @@ namespace Galdemex.Windows.DynamicUI
 
             internal void OnHtmlNavigated(object sender, NavigationEventArgs e)
             {
-                SuppressScriptErrors(atr);
+                SuppressScriptErrors(browser);
             }
 
             internal void TrySetWebBrowserZoom(double zoomLevel)
@@ -196,7 +196,7 @@ namespace Galdemex.Windows.DynamicUI
                     FieldInfo webBrowserField = typeof(WebBrowser).GetField("_axIWebBrowser2", BindingFlags.NonPublic | BindingFlags.Instance);
                     if (webBrowserField != null)
                     {
-                        dynamic webBrowser = webBrowserField.GetValue(atr);
+                        dynamic webBrowser = webBrowserField.GetValue(browser);
                         if (webBrowser != null)
                         {
                             // OLECMDID_OPTICAL_ZOOM = 63

@@ -677,24 +677,24 @@ public partial class ViewGenerator
         {
             background = AppTheme.ColorsGen.SurfaceBackground(IsDarkMode(), theme?.SeedColor ?? ThemeManager.CurrentSeedColor);
         }
-        var page = new dg
+        var page = new HtmlHostState
         {
-            atq = theme!,
-            atr = browser,
-            ats = model,
-            att = host,
-            atw = new HashSet<ScrollViewer>(),
-            aty = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) },
-            atz = background,
-            aua = $"#{background.R:X2}{background.G:X2}{background.B:X2}"
+            themeContext = theme!,
+            browser = browser,
+            htmlControl = model,
+            host = host,
+            hookedScrollers = new HashSet<ScrollViewer>(),
+            revealTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) },
+            backgroundColor = background,
+            backgroundColorText = $"#{background.R:X2}{background.G:X2}{background.B:X2}"
         };
-        page.atv = page.auh;
-        page.auc = page.OnScaleChanged;
-        page.aty.Tick += page.auh;
+        page.scrollChangedHandler = page.OnScrollChanged;
+        page.scaleChangedHandler = page.OnScaleChanged;
+        page.revealTimer.Tick += page.OnRevealTimerTick;
         browser.Navigating += StaticHandlers.Instance.OnBrowserNavigating;
         browser.Navigated += page.OnHtmlNavigated;
         browser.Navigated += page.OnBrowserNavigated;
-        browser.LoadCompleted += page.aui;
+        browser.LoadCompleted += page.OnLoadCompleted;
         host.Loaded += page.OnLoaded;
         host.Unloaded += page.OnUnloaded;
         host.SizeChanged += page.OnHostSizeChanged;
@@ -702,7 +702,7 @@ public partial class ViewGenerator
         {
             browser.NavigateToString(model.Content);
         }
-        page.aty.Start();
+        page.revealTimer.Start();
         if (model.Dock == DockType.Fill)
         {
             host.MinHeight = UiDimensions.GetTwoControlsMinHeight();

@@ -11,22 +11,22 @@ namespace Galdemex.Windows.DynamicUI;
 
 public partial class ViewGenerator
 {
-    private sealed partial class dg
+    private sealed partial class HtmlHostState
     {
-        internal void auk()
+        internal void UpdateClipRegion()
         {
             try
             {
                 IntPtr windowHandle = GetInternalBrowserHwnd();
                 // The clip is skipped while there is no window handle or the host has no size,
                 // because any bounds measured then would be meaningless.
-                if (windowHandle == IntPtr.Zero || !att.IsLoaded || att.ActualWidth <= 0.0 || att.ActualHeight <= 0.0)
+                if (windowHandle == IntPtr.Zero || !host.IsLoaded || host.ActualWidth <= 0.0 || host.ActualHeight <= 0.0)
                 {
                     return;
                 }
                 // PointToScreen throws when the element is not in a presentation source, so the
                 // clip is left unchanged until it is attached.
-                if (PresentationSource.FromVisual(att) == null)
+                if (PresentationSource.FromVisual(host) == null)
                 {
                     return;
                 }
@@ -39,11 +39,11 @@ public partial class ViewGenerator
                 int top = windowRect.Top;
                 int right = windowRect.Right;
                 int bottom = windowRect.Bottom;
-                if (atu == null)
+                if (parentWindow == null)
                 {
-                    atu = Window.GetWindow(att);
+                    parentWindow = Window.GetWindow(host);
                 }
-                DynamicFormWindow formWindow = atu as DynamicFormWindow;
+                DynamicFormWindow formWindow = parentWindow as DynamicFormWindow;
                 DependencyObject ancestor;
                 int regionLeft;
                 int regionTop;
@@ -80,9 +80,9 @@ public partial class ViewGenerator
                         }
                     }
                 }
-                else if (atu != null && atu.IsLoaded)
+                else if (parentWindow != null && parentWindow.IsLoaded)
                 {
-                    StatusBar statusBar = ViewGenerator.GetVisualChild<StatusBar>(atu);
+                    StatusBar statusBar = ViewGenerator.GetVisualChild<StatusBar>(parentWindow);
                     if (statusBar != null && statusBar.IsLoaded && statusBar.ActualHeight > 0.0)
                     {
                         try
@@ -95,16 +95,16 @@ public partial class ViewGenerator
                         }
                     }
                 }
-                for (ancestor = VisualTreeHelper.GetParent(att); ancestor != null; ancestor = VisualTreeHelper.GetParent(ancestor))
+                for (ancestor = VisualTreeHelper.GetParent(host); ancestor != null; ancestor = VisualTreeHelper.GetParent(ancestor))
                 {
                     ScrollViewer scrollViewer = ancestor as ScrollViewer;
                     if (scrollViewer != null)
                     {
                         // The handler is attached only the first time a scroll panel is seen, so
                         // later passes never add duplicate ScrollChanged handlers.
-                        if (atv != null && atw.Add(scrollViewer))
+                        if (scrollChangedHandler != null && hookedScrollers.Add(scrollViewer))
                         {
-                            scrollViewer.ScrollChanged += atv;
+                            scrollViewer.ScrollChanged += scrollChangedHandler;
                         }
                         if (scrollViewer.IsLoaded && scrollViewer.ActualWidth > 0.0 && scrollViewer.ActualHeight > 0.0)
                         {
@@ -184,50 +184,50 @@ public partial class ViewGenerator
             }
         }
 
-        internal void auh(object sender, ScrollChangedEventArgs args)
+        internal void OnScrollChanged(object sender, ScrollChangedEventArgs args)
         {
-            auk();
+            UpdateClipRegion();
             // The clip is applied once immediately and again at Render priority, because scroll
             // offsets may settle only after layout. The second pass picks up the final positions.
-            att.Dispatcher.BeginInvoke(new Action(auk), DispatcherPriority.Render, Array.Empty<object>());
+            host.Dispatcher.BeginInvoke(new Action(UpdateClipRegion), DispatcherPriority.Render, Array.Empty<object>());
         }
 
-        internal void aul()
+        internal void StartSettleTimer()
         {
             SettleTimerState state = new SettleTimerState();
             state.page = this;
             // Any earlier timer is stopped before it is replaced, so only one poll runs at a time.
             // Its counter restarts at 0.
-            atx?.Stop();
+            settleTimer?.Stop();
             state.tickCount = 0;
-            atx = new DispatcherTimer
+            settleTimer = new DispatcherTimer
             {
                 Interval = TimeSpan.FromMilliseconds(40.0)
             };
-            atx.Tick += state.OnTick;
-            atx.Start();
+            settleTimer.Tick += state.OnTick;
+            settleTimer.Start();
         }
 
-        internal void auh(object sender, EventArgs args)
+        internal void OnRevealTimerTick(object sender, EventArgs args)
         {
             // This runs once. The timer stops, and the page is revealed and clipped only if it is
             // still hidden.
-            aty.Stop();
-            if (atr.Visibility != Visibility.Visible)
+            revealTimer.Stop();
+            if (browser.Visibility != Visibility.Visible)
             {
-                atr.Visibility = Visibility.Visible;
-                auj();
-                auk();
+                browser.Visibility = Visibility.Visible;
+                FitHeightToPage();
+                UpdateClipRegion();
             }
         }
 
-        internal void aui(object sender, NavigationEventArgs args)
+        internal void OnLoadCompleted(object sender, NavigationEventArgs args)
         {
             // After each navigation the clip is recomputed, because the new page may have reset
             // it.
-            PaintWindowBackground(GetInternalBrowserHwnd(), atz);
+            PaintWindowBackground(GetInternalBrowserHwnd(), backgroundColor);
             TrySetWebBrowserZoom(GetUiScale());
-            auk();
+            UpdateClipRegion();
         }
     }
 }

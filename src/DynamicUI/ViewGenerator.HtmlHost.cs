@@ -7,129 +7,130 @@ using System.Windows.Navigation;
 
 namespace Galdemex.Windows.DynamicUI;
 public partial class ViewGenerator {
-    private sealed partial class dg {
+    private sealed partial class HtmlHostState {
         internal void OnBrowserNavigated(object sender, NavigationEventArgs e) {
-            aty.Stop();
-            PaintWindowBackground(GetInternalBrowserHwnd(), atz);
+            revealTimer.Stop();
+            PaintWindowBackground(GetInternalBrowserHwnd(), backgroundColor);
             try {
-                object document = atr.Document;
+                object document = browser.Document;
                 // An empty document can come back as DBNull rather than null, so both cases are
                 // skipped.
                 if (document != null && document is not DBNull) {
-                    SetMember(document, a.dq.byw(), aua);
-                    // When aub is set, the primary element's own settings are left alone and only
-                    // the secondary element below is adjusted.
-                    if (!aub) {
+                    SetMember(document, a.dq.byw(), backgroundColorText);
+                    // When skipPrimaryElement is set, the primary element's own settings are left
+                    // alone and only the secondary element below is adjusted.
+                    if (!skipPrimaryElement) {
                         object? primary = GetMember(document, a.dq.byt());
                         if (primary != null && primary is not DBNull) {
-                            SetMember(primary, a.dq.byw(), aua);
+                            SetMember(primary, a.dq.byw(), backgroundColorText);
                             // A missing sub-element is skipped, so the secondary element below is
                             // still adjusted.
                             if (GetMember(primary, a.dq.byy()) is { } primaryStyle and not DBNull)
-                                SetMember(primaryStyle, a.dq.byx(), aua);
+                                SetMember(primaryStyle, a.dq.byx(), backgroundColorText);
                         }
                     }
                     object? secondary = GetMember(document, a.dq.byq());
                     if (secondary != null && secondary is not DBNull) {
                         if (GetMember(secondary, a.dq.byy()) is { } secondaryStyle and not DBNull)
-                            SetMember(secondaryStyle, a.dq.byx(), aua);
+                            SetMember(secondaryStyle, a.dq.byx(), backgroundColorText);
                     }
                 }
             } catch { }
             // The current scale is passed back in so that sizing runs again against the newly
             // loaded content.
             TrySetWebBrowserZoom(GetUiScale());
-            auj();
-            auk();
-            aul();
+            FitHeightToPage();
+            UpdateClipRegion();
+            StartSettleTimer();
         }
         internal void OnScaleChanged(double scale) {
-            PaintWindowBackground(GetInternalBrowserHwnd(), atz);
+            PaintWindowBackground(GetInternalBrowserHwnd(), backgroundColor);
             TrySetWebBrowserZoom(scale);
-            auj();
-            auk();
+            FitHeightToPage();
+            UpdateClipRegion();
         }
         internal void OnLoaded(object sender, RoutedEventArgs e) {
-            if (atq != null) {
+            if (themeContext != null) {
                 // Removing before adding keeps a repeated Loaded event from subscribing twice.
-                atq.ScaleChanged -= auc;
-                atq.ScaleChanged += auc;
+                themeContext.ScaleChanged -= scaleChangedHandler;
+                themeContext.ScaleChanged += scaleChangedHandler;
             } else {
-                ScaleManager.ScaleChanged -= auc;
-                ScaleManager.ScaleChanged += auc;
+                ScaleManager.ScaleChanged -= scaleChangedHandler;
+                ScaleManager.ScaleChanged += scaleChangedHandler;
             }
-            PaintWindowBackground(GetInternalBrowserHwnd(), atz);
+            PaintWindowBackground(GetInternalBrowserHwnd(), backgroundColor);
             TrySetWebBrowserZoom(GetUiScale());
-            auj();
-            auk();
-            if (atu == null) {
-                atu = Window.GetWindow(att);
-                if (atu != null) {
-                    if (aud == null) {
-                        // The handler delegates are cached in auf and aug, so each reload adds the
-                        // same instances that OnUnloaded removes.
-                        aud = auf ??= OnWindowSizeChanged;
-                        atu.SizeChanged += aud;
+            FitHeightToPage();
+            UpdateClipRegion();
+            if (parentWindow == null) {
+                parentWindow = Window.GetWindow(host);
+                if (parentWindow != null) {
+                    if (sizeChangedHandler == null) {
+                        // The handler delegates are cached in cachedSizeChangedHandler and
+                        // cachedLocationChangedHandler, so each reload adds the same instances that
+                        // OnUnloaded removes.
+                        sizeChangedHandler = cachedSizeChangedHandler ??= OnWindowSizeChanged;
+                        parentWindow.SizeChanged += sizeChangedHandler;
                     }
-                    if (aue == null) {
-                        aue = aug ??= OnWindowLocationChanged;
-                        atu.LocationChanged += aue;
+                    if (locationChangedHandler == null) {
+                        locationChangedHandler = cachedLocationChangedHandler ??= OnWindowLocationChanged;
+                        parentWindow.LocationChanged += locationChangedHandler;
                     }
                 }
             }
         }
         internal void OnWindowSizeChanged(object sender, SizeChangedEventArgs e) {
-            auk();
+            UpdateClipRegion();
         }
         internal void OnWindowLocationChanged(object sender, EventArgs e) {
-            auk();
+            UpdateClipRegion();
         }
         internal void OnUnloaded(object sender, RoutedEventArgs e) {
-            if (atq != null) {
-                atq.ScaleChanged -= auc;
+            if (themeContext != null) {
+                themeContext.ScaleChanged -= scaleChangedHandler;
             } else {
-                ScaleManager.ScaleChanged -= auc;
+                ScaleManager.ScaleChanged -= scaleChangedHandler;
             }
-            atx?.Stop();
-            atx = null;
-            aty.Stop();
+            settleTimer?.Stop();
+            settleTimer = null;
+            revealTimer.Stop();
             // The scroll handlers are only detached when a handler was created, and the list is
             // cleared so a later load starts from an empty list.
-            if (atv != null) {
-                foreach (var h in atw) {
-                    h.ScrollChanged -= atv;
+            if (scrollChangedHandler != null) {
+                foreach (var h in hookedScrollers) {
+                    h.ScrollChanged -= scrollChangedHandler;
                 }
-                atw.Clear();
+                hookedScrollers.Clear();
             }
-            if (atu != null) {
-                if (aud != null) {
-                    atu.SizeChanged -= aud;
-                    aud = null;
+            if (parentWindow != null) {
+                if (sizeChangedHandler != null) {
+                    parentWindow.SizeChanged -= sizeChangedHandler;
+                    sizeChangedHandler = null;
                 }
-                if (aue != null) {
-                    atu.LocationChanged -= aue;
-                    aue = null;
+                if (locationChangedHandler != null) {
+                    parentWindow.LocationChanged -= locationChangedHandler;
+                    locationChangedHandler = null;
                 }
                 // The window is cleared so the next Loaded looks it up again and subscribes anew.
-                atu = null;
+                parentWindow = null;
             }
         }
         internal void OnHostSizeChanged(object sender, SizeChangedEventArgs e) {
-            // Only width changes on hosts that are not docked to fill trigger auj; auk runs on
-            // every size change.
-            if (e.WidthChanged && ats.Dock != DockType.Fill) {
-                auj();
+            // Only width changes on hosts that are not docked to fill trigger FitHeightToPage;
+            // UpdateClipRegion runs on every size change.
+            if (e.WidthChanged && htmlControl.Dock != DockType.Fill) {
+                FitHeightToPage();
             }
-            auk();
+            UpdateClipRegion();
         }
-        internal void auj() {
+        internal void FitHeightToPage() {
             // A host docked Fill takes the height the layout gives it; any other host is made as
             // tall as the page, which is zoomed by the UI scale.
-            if (ats.Dock == DockType.Fill) {
+            if (htmlControl.Dock == DockType.Fill) {
                 return;
             }
             try {
-                object document = atr.Document;
+                object document = browser.Document;
                 if (document == null || document is DBNull) {
                     return;
                 }
@@ -139,7 +140,7 @@ public partial class ViewGenerator {
                 }
                 double pageHeight = Convert.ToDouble(GetMember(body, "scrollHeight"));
                 if (pageHeight > 0d) {
-                    att.Height = Math.Ceiling(pageHeight * GetUiScale()) + att.BorderThickness.Top + att.BorderThickness.Bottom + att.Padding.Top + att.Padding.Bottom;
+                    host.Height = Math.Ceiling(pageHeight * GetUiScale()) + host.BorderThickness.Top + host.BorderThickness.Bottom + host.Padding.Top + host.Padding.Bottom;
                 }
             } catch { }
         }
@@ -152,22 +153,22 @@ public partial class ViewGenerator {
     }
     private sealed class SettleTimerState {
         public int tickCount;
-        public dg page;
+        public HtmlHostState page;
         internal void OnTick(object sender, EventArgs e) {
             tickCount++;
-            page.auj();
-            page.auk();
+            page.FitHeightToPage();
+            page.UpdateClipRegion();
             // Stops once the host height is positive and below 120 or after the sixth tick,
             // whichever comes first; stopping after the sixth tick keeps the timer from running
             // indefinitely.
-            if (page.att.Height > 0d && page.att.Height < 120d || tickCount >= 6) {
-                page.atx?.Stop();
-                page.atx = null;
+            if (page.host.Height > 0d && page.host.Height < 120d || tickCount >= 6) {
+                page.settleTimer?.Stop();
+                page.settleTimer = null;
                 // The browser is only made visible once the settling ends, and is sized again
                 // right after it appears.
-                if (page.atr.Visibility != Visibility.Visible) {
-                    page.atr.Visibility = Visibility.Visible;
-                    page.auk();
+                if (page.browser.Visibility != Visibility.Visible) {
+                    page.browser.Visibility = Visibility.Visible;
+                    page.UpdateClipRegion();
                 }
             }
         }
