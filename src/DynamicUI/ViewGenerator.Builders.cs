@@ -814,14 +814,14 @@ public partial class ViewGenerator
         {
             AppTheme.SetIsInvalid(box, true);
         }
-        var binding = new RichBoxInputBinding { auu = this, auv = model, auw = box, aux = true };
+        var binding = new RichBoxInputBinding { generator = this, richBox = model, textBox = box, suppressInvalid = true };
         var host = new Grid();
         host.Children.Add(box);
         if (!string.IsNullOrEmpty(model.Placeholder))
         {
-            binding.auy = CreatePlaceholder(model.Placeholder, false);
-            binding.auy.Visibility = string.IsNullOrEmpty(box.Text) ? Visibility.Visible : Visibility.Collapsed;
-            host.Children.Add(binding.auy);
+            binding.placeholder = CreatePlaceholder(model.Placeholder, false);
+            binding.placeholder.Visibility = string.IsNullOrEmpty(box.Text) ? Visibility.Visible : Visibility.Collapsed;
+            host.Children.Add(binding.placeholder);
         }
         box.PreviewKeyDown += binding.MoveFocusOnArrowKey;
         box.PreviewKeyDown += binding.OnSourceKeyDown;

@@ -189,17 +189,17 @@ public partial class ViewGenerator {
         }
     }
     private sealed partial class RichBoxInputBinding {
-        public ViewGenerator auu;
-        public RichBox auv;
-        public TextBox auw;
-        public bool aux;
-        public TextBlock auy;
-        public Action auz;
+        public ViewGenerator generator;
+        public RichBox richBox;
+        public TextBox textBox;
+        public bool suppressInvalid;
+        public TextBlock placeholder;
+        public Action resetAction;
         internal void OnSourceKeyDown(object sender, KeyEventArgs e) {
             // Enter commits the source text and is marked handled, so no line break is inserted
             // into the box.
             if (e.Key == Key.Enter) {
-                auu.actionListener?.OnRichBoxChanged(auv, auw.Text);
+                generator.actionListener?.OnRichBoxChanged(richBox, textBox.Text);
                 e.Handled = true;
             }
         }

@@ -22,29 +22,29 @@ namespace Galdemex.Windows.DynamicUI
                     // Spatial navigation is tried first, and when nothing lies in that direction
                     // focus falls back to tab order, so the first and last fields still hand focus
                     // on.
-                    if (!auw.MoveFocus(new TraversalRequest(FocusNavigationDirection.Up)))
+                    if (!textBox.MoveFocus(new TraversalRequest(FocusNavigationDirection.Up)))
                     {
-                        auw.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
+                        textBox.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
                     }
                 }
                 else if (e.Key == Key.Down)
                 {
                     e.Handled = true;
-                    if (!auw.MoveFocus(new TraversalRequest(FocusNavigationDirection.Down)))
+                    if (!textBox.MoveFocus(new TraversalRequest(FocusNavigationDirection.Down)))
                     {
-                        auw.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                        textBox.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
                     }
                 }
                 else if (e.Key == Key.Left)
                 {
                     // When all text is selected, the caret is at the start, or the field is empty,
                     // Left leaves the field instead of moving the caret.
-                    if (auw.SelectionLength == auw.Text.Length || auw.CaretIndex == 0 || string.IsNullOrEmpty(auw.Text))
+                    if (textBox.SelectionLength == textBox.Text.Length || textBox.CaretIndex == 0 || string.IsNullOrEmpty(textBox.Text))
                     {
                         e.Handled = true;
-                        if (!auw.MoveFocus(new TraversalRequest(FocusNavigationDirection.Left)))
+                        if (!textBox.MoveFocus(new TraversalRequest(FocusNavigationDirection.Left)))
                         {
-                            auw.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
+                            textBox.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
                         }
                     }
                 }
@@ -52,12 +52,12 @@ namespace Galdemex.Windows.DynamicUI
                 {
                     // Right leaves the field once the caret is at or past the end of the text, or
                     // when all of it is selected.
-                    if (auw.SelectionLength == auw.Text.Length || auw.CaretIndex >= auw.Text.Length || string.IsNullOrEmpty(auw.Text))
+                    if (textBox.SelectionLength == textBox.Text.Length || textBox.CaretIndex >= textBox.Text.Length || string.IsNullOrEmpty(textBox.Text))
                     {
                         e.Handled = true;
-                        if (!auw.MoveFocus(new TraversalRequest(FocusNavigationDirection.Right)))
+                        if (!textBox.MoveFocus(new TraversalRequest(FocusNavigationDirection.Right)))
                         {
-                            auw.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                            textBox.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
                         }
                     }
                 }
@@ -68,35 +68,35 @@ namespace Galdemex.Windows.DynamicUI
                 // Suppression is cleared at Loaded priority so text changes queued before it, such
                 // as from loading, still skip the invalid marking. The delegate is cached to avoid
                 // allocating one per call.
-                auw.Dispatcher.BeginInvoke(auz ?? (auz = new Action(ResetSuppression)), DispatcherPriority.Loaded);
+                textBox.Dispatcher.BeginInvoke(resetAction ?? (resetAction = new Action(ResetSuppression)), DispatcherPriority.Loaded);
             }
 
             internal void ResetSuppression()
             {
-                aux = false;
+                suppressInvalid = false;
             }
 
             internal void OnTextChanged(object sender, TextChangedEventArgs e)
             {
-                if (auy != null)
+                if (placeholder != null)
                 {
-                    auy.Visibility = string.IsNullOrEmpty(auw.Text) ? Visibility.Visible : Visibility.Collapsed;
+                    placeholder.Visibility = string.IsNullOrEmpty(textBox.Text) ? Visibility.Visible : Visibility.Collapsed;
                 }
                 // Only edits made while this field has keyboard focus mark it invalid. The flag is
                 // set once, so repeated keystrokes do not reapply the theme state.
-                if (!aux && (auw.IsKeyboardFocused || auw.IsKeyboardFocusWithin))
+                if (!suppressInvalid && (textBox.IsKeyboardFocused || textBox.IsKeyboardFocusWithin))
                 {
-                    if (auv.Valid)
+                    if (richBox.Valid)
                     {
-                        auv.Valid = false;
-                        AppTheme.SetIsInvalid(auw, true);
+                        richBox.Valid = false;
+                        AppTheme.SetIsInvalid(textBox, true);
                     }
                 }
             }
 
             internal void NotifyPinChanged(object sender, RoutedEventArgs e)
             {
-                auu.actionListener?.OnRichBoxPinChanged(auv);
+                generator.actionListener?.OnRichBoxPinChanged(richBox);
             }
         }
 
