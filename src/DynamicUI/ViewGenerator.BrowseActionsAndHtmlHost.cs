@@ -12,7 +12,7 @@ namespace Galdemex.Windows.DynamicUI
 {
     public partial class ViewGenerator
     {
-        private sealed partial class de
+        private sealed partial class FilterRowState
         {
             internal void SendSearch(string text)
             {

@@ -829,7 +829,7 @@ namespace Galdemex.Windows.DynamicUI
             }
         }
 
-        private sealed partial class de
+        private sealed partial class FilterRowState
         {
             public ComboBox columnCombo;
             public Action<bool> applyColumnType;

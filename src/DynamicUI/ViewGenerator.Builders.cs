@@ -606,19 +606,19 @@ public partial class ViewGenerator
             switch (model.LabelPosition)
             {
                 case PositionType.Up:
-                    var first = new FirstCheckBoxClick { Box = box, Model = model, Generator = this };
-                    caption.MouseLeftButtonDown += first.OnClicked;
+                    var upLabelClick = new UpLabelCheckBoxClick { Box = box, Model = model, Generator = this };
+                    caption.MouseLeftButtonDown += upLabelClick.OnClicked;
                     break;
                 case PositionType.Left:
                     // The label spans its side of the row, so the whole side takes the click.
                     caption.Background = Brushes.Transparent;
-                    var second = new SecondCheckBoxClick { Box = box, Model = model, Generator = this };
-                    caption.MouseLeftButtonDown += second.OnClicked;
+                    var leftLabelClick = new LeftLabelCheckBoxClick { Box = box, Model = model, Generator = this };
+                    caption.MouseLeftButtonDown += leftLabelClick.OnClicked;
                     break;
                 default:
                     ((System.Windows.Controls.Panel)view).Background = Brushes.Transparent;
-                    var third = new ThirdCheckBoxClick { Box = box, Model = model, Generator = this };
-                    view.MouseLeftButtonDown += third.OnClicked;
+                    var rowClick = new RowCheckBoxClick { Box = box, Model = model, Generator = this };
+                    view.MouseLeftButtonDown += rowClick.OnClicked;
                     break;
             }
         }

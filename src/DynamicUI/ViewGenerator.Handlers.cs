@@ -375,7 +375,7 @@ public partial class ViewGenerator
 		}
 	}
 
-	private sealed class FirstCheckBoxClick
+	private sealed class UpLabelCheckBoxClick
 	{
 		public System.Windows.Controls.CheckBox Box;
 
@@ -396,7 +396,7 @@ public partial class ViewGenerator
 		}
 	}
 
-	private sealed class SecondCheckBoxClick
+	private sealed class LeftLabelCheckBoxClick
 	{
 		public System.Windows.Controls.CheckBox Box;
 
@@ -414,7 +414,7 @@ public partial class ViewGenerator
 		}
 	}
 
-	private sealed class ThirdCheckBoxClick
+	private sealed class RowCheckBoxClick
 	{
 		public System.Windows.Controls.CheckBox Box;
 
