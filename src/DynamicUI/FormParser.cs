@@ -285,7 +285,7 @@ namespace Galdemex.Windows.DynamicUI
             InputType inType = InputType.Text;
             // The type is read from the type attribute or its alternative spelling, matched
             // ignoring case.
-            var typeStr = (string)(e.Attribute(OneTag.TypeAttribute) ?? e.Attribute(OneTag.ImputAttribute));
+            var typeStr = (string)(e.Attribute(OneTag.TypeAttribute) ?? e.Attribute(OneTag.InputTypeAttribute));
             if (!string.IsNullOrEmpty(typeStr)) Enum.TryParse<InputType>(typeStr, true, out inType);
 
             return new InputBox
@@ -324,7 +324,7 @@ namespace Galdemex.Windows.DynamicUI
             label.TextColor = (string)e.Attribute(Lang.AttTextcolor)
                 ?? (string)e.Attribute(OneTag.TextColorAttribute)
                 ?? (string)e.Attribute(Lang.Color)
-                ?? (string)e.Attribute(OneTag.TextColor2Attribute)
+                ?? (string)e.Attribute(OneTag.ForeColorAttribute)
                 ?? (string)e.Attribute(OneTag.ColorAttribute);
 
             label.Align = (string)e.Attribute(Lang.Align)
@@ -539,7 +539,7 @@ namespace Galdemex.Windows.DynamicUI
                 Valid = ReadBool(e, OneTag.AttValid, true) ?? true,
                 Pinned = (bool?)e.Attribute(Lang.Pinned),
                 Confirmed = ReadBool(e, Lang.Confirmed, false) ?? false,
-                InputType = Enum.TryParse<InputType>((string)e.Attribute(OneTag.TypeAttribute) ?? (string)e.Attribute(OneTag.ImputAttribute), true, out var ipt)
+                InputType = Enum.TryParse<InputType>((string)e.Attribute(OneTag.TypeAttribute) ?? (string)e.Attribute(OneTag.InputTypeAttribute), true, out var ipt)
                     ? ipt
                     : InputType.Text
             };

@@ -61,13 +61,13 @@ public static class OneTag
     public const string TriggerChangeShortAttribute = "trigger";
     public const string ColorAttribute = "color";
     public const string TypeAttribute = "type";
-    public const string ImputAttribute = "inputType";
+    public const string InputTypeAttribute = "inputType";
     public const string SelectAllAttribute = "selectAll";
     public const string ClearButtonAttribute = "clearButton";
     public const string BoldAttribute = "fontBold";
     public const string ItalicAttribute = "fontItalic";
     public const string TextColorAttribute = "textColor";
-    public const string TextColor2Attribute = "foreColor";
+    public const string ForeColorAttribute = "foreColor";
     public const string AlignAttribute = "textAlign";
     public const string SelectedValueAttribute = "selectedValue";
     public const string EnableSelectingAttribute = "enableSelecting";
