@@ -164,7 +164,7 @@ namespace Galdemex.Windows.DynamicUI
                 {
                     // The focus color is derived from baseColor, so a focused but unselected row
                     // keeps a tint of its own row color or stripe.
-                    Color focusColor = AppTheme.ColorsGen.TableFocus(IsDark, AccentColor, new Color?(baseColor));
+                    Color focusColor = AppTheme.ColorsGen.TableFocus(IsDark, AccentColor, baseColor);
                     row.Background = new SolidColorBrush(focusColor);
                     row.Foreground = RowForeground;
                     row.BorderBrush = FocusBorderBrush;

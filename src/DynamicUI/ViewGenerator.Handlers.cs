@@ -251,7 +251,7 @@ public partial class ViewGenerator
 					{
 						foreach (FillLayoutInfo info in Form.Generator.fillContainers)
 						{
-							info.ApplyMode(obj: false);
+							info.ApplyMode(false);
 						}
 						if (Form.Scroller.VerticalScrollBarVisibility != ScrollBarVisibility.Disabled)
 						{
@@ -263,7 +263,7 @@ public partial class ViewGenerator
 					{
 						foreach (FillLayoutInfo info in Form.Generator.fillContainers)
 						{
-							info.ApplyMode(obj: true);
+							info.ApplyMode(true);
 						}
 						if (Form.Scroller.VerticalScrollBarVisibility != ScrollBarVisibility.Auto)
 						{

@@ -189,7 +189,7 @@ public partial class ViewGenerator
             UpdateClipRegion();
             // The clip is applied once immediately and again at Render priority, because scroll
             // offsets may settle only after layout. The second pass picks up the final positions.
-            host.Dispatcher.BeginInvoke(new Action(UpdateClipRegion), DispatcherPriority.Render, Array.Empty<object>());
+            host.Dispatcher.BeginInvoke(new Action(UpdateClipRegion), DispatcherPriority.Render);
         }
 
         internal void StartSettleTimer()
